@@ -1,0 +1,58 @@
+using System;
+using dravevio.Windows.Services;
+using TellaVik;
+using TellaVik.Packets.AssettoCorsaCompetizione;
+using Microsoft.Toolkit.Mvvm.ComponentModel;
+
+namespace dravevio.Windows.Models
+{
+    /// <summary>
+    /// Mirrors the receive state of the ACC telemetry handler as bindable properties. The setters
+    /// are private, so the values change only through the handler's start and stop events.
+    /// </summary>
+    public class ACCHandlerStatusModel : ObservableObject, IACCHandlerStatusService
+    {
+        private AssettoCorsaCompetizioneTelemetryHandler TelemetryHandler { get; }
+
+        public string ServiceName => "Assetto Corsa Competizione";
+        
+        private bool _handlerRunning;
+
+        public bool HandlerRunning
+        {
+            get => _handlerRunning;
+            private set => SetProperty(ref _handlerRunning, value);
+        }
+
+        private bool _receivingData;
+
+        public bool ReceivingData
+        {
+            get => _receivingData;
+            private set => SetProperty(ref _receivingData, value);
+        }
+
+        public event EventHandler LapUploaded;
+        
+        public ACCHandlerStatusModel(AssettoCorsaCompetizioneTelemetryHandler telemetryHandler)
+        {
+            TelemetryHandler = telemetryHandler;
+            TelemetryHandler.OnDidStartReceivingData += StartReceivingData;
+            TelemetryHandler.OnDidStopReceivingData += StopReceivingData;
+            HandlerRunning = false;
+            // Seeds the state from the handler, so a model created while the game is already live
+            // starts as receiving instead of waiting for the next start event.
+            ReceivingData = TelemetryHandler.CurrentStatus == AC_STATUS.AC_LIVE;
+        }
+
+        private void StartReceivingData()
+        {
+            ReceivingData = true;
+        }
+        
+        private void StopReceivingData()
+        {
+            ReceivingData = false;
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.AppCenter.Crashes;
+
+namespace TellaVik
+{
+    public class AsyncUDPClient
+    {
+        private int port;
+        private UdpClient client;
+        private DidReceivePacketDelegate callback;
+        public bool isListening;
+        private int v;
+
+        public AsyncUDPClient(int port, DidReceivePacketDelegate callback)
+        {
+            this.port = port;
+            this.callback = callback;
+        }
+
+        public AsyncUDPClient(int v)
+        {
+            this.v = v;
+        }
+
+        public void StartClient()
+        {
+            try
+            {
+                // Binds the given port on all local addresses. If the port is taken, the
+                // SocketException is caught below and isListening stays false.
+                client = new UdpClient(port);
+                isListening = true;
+                client.BeginReceive(new AsyncCallback(Recv), null);
+                DravevioLogger.Debug($"Listening on port {port} now...");
+            }
+            catch (SocketException e)
+            {
+                Crashes.TrackError(e);
+                DravevioLogger.Debug(e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Close disposes the socket, so a receive still pending may end in the
+        /// ObjectDisposedException handled in Recv.
+        /// </summary>
+        public void StopClient()
+        {
+            client?.Close();
+            isListening = false;
+        }
+
+        /// <summary>
+        /// Runs on a thread-pool thread once per datagram. Once StopClient clears isListening, a
+        /// pending callback returns here instead of calling EndReceive.
+        /// </summary>
+        private void Recv(IAsyncResult res)
+        {
+            if (!isListening)
+            {
+                DravevioLogger.Debug("Client is not listening on any port");
+                return;
+            }
+
+            try
+            {
+                // EndReceive overwrites this endpoint with the sender's address, so the initial
+                // value only gives the ref a target.
+                IPEndPoint RemoteIpEndPoint = new IPEndPoint(IPAddress.Any, port);
+                byte[] received = client.EndReceive(res, ref RemoteIpEndPoint);
+
+                // Keep listening
+                client.BeginReceive(new AsyncCallback(Recv), null);
+
+                // Didgest
+                callback(received);
+            }
+            catch (ObjectDisposedException e)
+            {
+                DravevioLogger.Debug("Client has been disposed");
+                Crashes.TrackError(e);
+            }
+        }
+    }
+}
