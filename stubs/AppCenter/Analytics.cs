@@ -1,0 +1,18 @@
+// Stand-in for Microsoft.AppCenter.Analytics: events are dropped, nothing is sent.
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Microsoft.AppCenter.Analytics
+{
+    public static class Analytics
+    {
+        public static void TrackEvent(string name, IDictionary<string, string> properties = null)
+        {
+        }
+
+        public static Task SetEnabledAsync(bool enabled)
+        {
+            return Task.CompletedTask;
+        }
+    }
+}
