@@ -503,15 +503,15 @@ namespace TellaVik
         private HandlerStatus UpdateHandlerStatus()
         {
             // make it easier for a client to predict a fatal error is a possibility
-            if (Errors.Count > 0) return HandlerStatus = HandlerStatus.Fatal;
+            if (Errors.Count > 0) return HandlerStatus = HandlerStatus.Error;
 
             // no --then start the handler
-            if (!IsRunning) return HandlerStatus = HandlerStatus.Ready;
+            if (!IsRunning) return HandlerStatus = HandlerStatus.Initialized;
 
             // Listening becomes the connected state only while the game reports live data.
-            if (CurrentStatus == AC_STATUS.AC_LIVE) return HandlerStatus = HandlerStatus.ListeningAndVpsConnected;
+            if (CurrentStatus == AC_STATUS.AC_LIVE) return HandlerStatus = HandlerStatus.ReceivingData;
             
-            return HandlerStatus = HandlerStatus.Listening;
+            return HandlerStatus = HandlerStatus.Running;
         }
 
         #region IDravevioTelemetryHandler
@@ -572,6 +572,7 @@ namespace TellaVik
 
                     var lapPackage = new ACCLapPackage(lapData);
                     lapPackage.DriverStatus = DriverStatus;
+                    LastLapPackage = lapPackage;
                     this.onLapCompleted?.Invoke(this,
                         new LapCompletedEventArgs<ACCSession, ACCLapPackage>(Session,
                             lapPackage, true));

@@ -44,6 +44,7 @@ public class DravevioUDPClient {
     public bool StartListening ( ) {
         // Binds on all IPv4 interfaces, so a second call on the same socket throws.
         _Socket.Bind( new IPEndPoint( IPAddress.Any, _ListeningPort ) );
+        _IsListening = true;
 
         _Socket.BeginReceiveFrom(
             _SocketState.Buffer,

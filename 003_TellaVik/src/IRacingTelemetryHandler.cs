@@ -420,8 +420,8 @@ namespace TellaVik
                 // Temperatures arrive as text such as "25.3 C". If parsing fails the value becomes
                 // -1. AllowDecimalPoint alone rejects a leading minus, so below-zero values also
                 // come out as -1.
-                Session.AirTempC = AirTempC = (float.TryParse(((string)weekendInfo["TrackAirTemp"]).Replace(" C", ""), System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float fAirTempC)) ? fAirTempC : -1;
-                Session.TrackTempC = TrackTempC = (float.TryParse(((string)weekendInfo["TrackSurfaceTemp"]).Replace(" C", ""), System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float fTrackTempC)) ? fTrackTempC : -1;
+                AirTempC = Session.AirTempC = (float.TryParse(((string)weekendInfo["TrackAirTemp"]).Replace(" C", ""), System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float fAirTempC)) ? fAirTempC : -1;
+                TrackTempC = Session.TrackTempC = (float.TryParse(((string)weekendInfo["TrackSurfaceTemp"]).Replace(" C", ""), System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float fTrackTempC)) ? fTrackTempC : -1;
                 // Wind direction in radians is sorted into four 90° compass sectors centred on N,
                 // E, S and W. Example: 1.0 rad lies in [π/4, 3π/4) and gives "E". Values of 2π or
                 // more, and any unparsed value, fall into N, because a failed parse leaves 0.

@@ -74,7 +74,7 @@ namespace dravevio.Windows.ViewModels
             UpdateHandlersRunning(handler);
             UpdateRecordingTelemetry(handler);
 
-            if (handler.HandlerStatus == HandlerStatus.Receiving)
+            if (handler.HandlerStatus == HandlerStatus.ReceivingData)
             {
                 ActiveHandler = handler;
                 return;
@@ -82,9 +82,9 @@ namespace dravevio.Windows.ViewModels
 
             // The sender is no longer receiving, so switch to the first handler that still is. If
             // none is, ActiveHandler keeps its value unless it was cleared above.
-            if (Handlers.Any(x => x.HandlerStatus == HandlerStatus.Receiving))
+            if (Handlers.Any(x => x.HandlerStatus == HandlerStatus.ReceivingData))
             {
-                ActiveHandler = Handlers.First(x => x.HandlerStatus == HandlerStatus.Receiving);
+                ActiveHandler = Handlers.First(x => x.HandlerStatus == HandlerStatus.ReceivingData);
             }
         }
 
@@ -113,18 +113,18 @@ namespace dravevio.Windows.ViewModels
         private bool CheckHandlerRunning(IDravevioTelemetryHandler handler)
         {
             return (handler != null && handler.HandlerStatus == HandlerStatus.Running)
-                   || (handler != null && handler.HandlerStatus == HandlerStatus.Receiving);
+                   || (handler != null && handler.HandlerStatus == HandlerStatus.ReceivingData);
         }
 
         private void UpdateRecordingTelemetry(IDravevioTelemetryHandler handler)
         {
-            if (handler != null && handler.HandlerStatus == HandlerStatus.Receiving)
+            if (handler != null && handler.HandlerStatus == HandlerStatus.ReceivingData)
             {
                 RecordingTelemetry = true;
                 return;
             }
 
-            if (Handlers.Any(x => x != null && x.HandlerStatus == HandlerStatus.Receiving))
+            if (Handlers.Any(x => x != null && x.HandlerStatus == HandlerStatus.ReceivingData))
             {
                 RecordingTelemetry = true;
                 return;

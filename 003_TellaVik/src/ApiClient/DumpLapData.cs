@@ -48,7 +48,8 @@ namespace TellaVik.ApiClient
             using var writer = new StreamWriter(path);
             await writer.WriteAsync(content);
 
-            IDravevioApiResponse result = new DravevioApiResponse() { StatusCode = HttpStatusCode.OK  };
+            IDravevioApiResponse result = new DravevioApiResponse();
+            result.StatusCode = HttpStatusCode.OK;
             return result;
         }
     }

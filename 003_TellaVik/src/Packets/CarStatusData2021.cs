@@ -53,7 +53,6 @@ namespace TellaVik.Packets
         /// </summary>
         public sbyte m_vehicleFiaFlags;				// -1 = invalid/unknown, 0 = none, 1 = green
                                                         // 2 = blue, 3 = yellow, 4 = red
-        public float m_tyresWearPercent;           // Tyre wear given as a percentage (out of 100)
         /// <summary>
         /// This is a 4-byte float in Joules.
         /// </summary>

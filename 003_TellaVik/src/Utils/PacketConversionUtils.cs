@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace TellaVik.Utils
 {
-    public class PacketConversionUtils
+    public static class PacketConversionUtils
     {
         /// <summary>
         /// Makes an array of the specified byte size into a structure of type T.
@@ -12,7 +12,7 @@ namespace TellaVik.Utils
         /// <typeparam name="T">Type of the desired structure.</typeparam>
         /// <param name="bytes">Array with the bytes of the structure to be generated.</param>
         /// <returns>The structure converted from an array</returns>
-        public static T ByteArrayToStructure<T>(byte[] bytes) where T : struct
+        public static T ByteArrayToStructure<T>(this byte[] bytes) where T : struct
         {
             // Pinning keeps the array from moving while its address is read; the array must hold
             // at least as many bytes as the marshalled size of T.
