@@ -123,7 +123,11 @@ namespace TellaVik.Utils
                 dynamicRacingLineType = dynamicRacingLineType,
                 ersAssist = ersAssist,
                 drsAssist = drsAssist,
-                gameVersion = gameVersion
+                gameVersion = gameVersion,
+                gameMode = gameMode,
+                ruleSet = ruleSet,
+                timeOfDay = timeOfDay,
+                sessionLength = sessionLength
             });
         }
 
