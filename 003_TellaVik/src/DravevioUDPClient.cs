@@ -54,6 +54,10 @@ public class DravevioUDPClient {
             ref _EndPointFrom,
             _AsyncReceiveCallback = new AsyncCallback(
                 (ar) => {
+                    // Once StopListening closed the socket, the pending receive ends here.
+                    if ( !_IsListening ) {
+                        return;
+                    }
                     State so = (State) ar.AsyncState;
                     // Returns the datagram's byte count and records its sender in _EndPointFrom.
                     int bytes = _Socket.EndReceiveFrom(ar, ref _EndPointFrom);
@@ -84,6 +88,7 @@ public class DravevioUDPClient {
 
     public bool StopListening ( ) {
         if ( _IsListening ) {
+            _IsListening = false;
             _Socket.Close();
         }
         return true;

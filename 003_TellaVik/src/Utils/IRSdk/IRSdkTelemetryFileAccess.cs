@@ -127,7 +127,7 @@ namespace TellaVik.Utils.IRSdk
 
         /// <summary>
         /// Loads the buffer at CurrentBufferNumber, located from the first varBuf offset plus
-        /// bufLen per record; CurrentBufferNumber is not advanced here.
+        /// bufLen per record, and moves CurrentBufferNumber on to the next record.
         /// </summary>
         public override bool NextBuffer()
         {
@@ -155,6 +155,8 @@ namespace TellaVik.Utils.IRSdk
                 }
 
                 CurrentDataBuffer = data;
+                CurrentBufferNumber++;
+                IsNewDataAvailable = CheckNewDataAvailable();
                 return true;
             }
             catch(Exception ex) when (ex is ArgumentException || ex is IOException || ex is ObjectDisposedException)
