@@ -51,7 +51,7 @@ namespace TellaVik.ApiClient
         }
 
 
-        private string ApiBaseUrl { get; set; } = "https://racing-telemetry.example/api/v1.0";
+        private string ApiBaseUrl { get; set; } = DravevioServerSetting.Apply("https://racing-telemetry.example/api/v1.0");
 
         public DravevioApiClient(IAuthHeaderProvider authHeaderProvider)
         {
@@ -312,7 +312,7 @@ namespace TellaVik.ApiClient
                 {
                     updateClient.DefaultRequestHeaders.Add("Accept", "application/json");
                     updateClient.Timeout = new TimeSpan(0, 1, 0);
-                    var url = "https://racing-telemetry.example/api";
+                    var url = DravevioServerSetting.Apply("https://racing-telemetry.example/api");
                     using (var response = await updateClient.PostAsync(
                         new Uri($"{url}/version-check"), new StringContent(
                             JsonConvert.SerializeObject(new Dictionary<string, string>()

@@ -19,7 +19,7 @@ namespace TellaVik.ApiClient
 
         static string LoginEndpoint => "api/client-login";
 
-        string ApiBaseUrl { get; set; } = "https://laptimes.example";
+        string ApiBaseUrl { get; set; } = DravevioServerSetting.Apply("https://laptimes.example");
 
         public DravevioLoginClient(HttpClient httpClient)
         {
