@@ -103,11 +103,11 @@ namespace TellaVik.Tests
         private readonly UdpClient sender = new UdpClient();
         private readonly int port;
 
-        public F1Rig()
+        public F1Rig(IApiEndpoint<DravevioSession, DravevioLapTime> endpoint = null)
         {
             port = FreeUdpPort();
             Handler = new DravevioTelemetryHandler(port);
-            Uploader.RegisterHandler(Handler, this);
+            Uploader.RegisterHandler(Handler, endpoint ?? this);
             Uploader.OnLapUploaded += (s, lap) => Uploaded.Enqueue(lap);
             Assert.True(Handler.StartHandler());
         }
