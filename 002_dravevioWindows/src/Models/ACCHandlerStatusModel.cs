@@ -2,7 +2,7 @@ using System;
 using dravevio.Windows.Services;
 using TellaVik;
 using TellaVik.Packets.AssettoCorsaCompetizione;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace dravevio.Windows.Models
 {

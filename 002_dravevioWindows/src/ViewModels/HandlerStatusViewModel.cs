@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TellaVik;
 using TellaVik.Handler;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace dravevio.Windows.ViewModels
 {

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows.Input;
 using dravevio.Windows.Services;
 using TellaVik.ApiClient;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace dravevio.Windows.ViewModels
 {

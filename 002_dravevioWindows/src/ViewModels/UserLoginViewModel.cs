@@ -3,7 +3,7 @@ using dravevio.Windows.Models;
 using TellaVik;
 using TellaVik.ApiClient;
 using Microsoft.AppCenter.Crashes;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 using System.ComponentModel;
 using System.Net;
