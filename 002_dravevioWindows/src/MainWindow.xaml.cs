@@ -117,6 +117,7 @@ namespace dravevio.Windows {
                 App.Current.Services.GetRequiredService<IUpdateClient>()
                 );
 
+            ApiClient = App.Current.Services.GetRequiredService<DravevioApiClient>();
             LapUploader = App.Current.Services.GetRequiredService<LapUploader>();
             LapUploader.OnLapUploaded += (sender, e) => this.LapTimeSubmitted();
         }

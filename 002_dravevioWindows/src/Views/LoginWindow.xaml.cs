@@ -38,7 +38,7 @@ namespace dravevio.Windows.Views
             // run.
             var result = await this.ViewModel.Submit().ConfigureAwait(true);
 
-            if (result == dravevio.Common.Models.UserManagementResult.Success)
+            if (result == UserLoginViewModel.LoginResult.Success)
             {
                 this.DialogResult = true;
                 this.Close();
