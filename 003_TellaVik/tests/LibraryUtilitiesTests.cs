@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Numerics;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -62,6 +64,28 @@ namespace TellaVik.Tests
             Assert.Equal("0.660000", sectors[2]["SectorStartPct"]);
             var drivers = (IList<IDictionary<string, object>>)((IDictionary<string, object>)result["DriverInfo"])["Drivers"];
             Assert.Equal("Porsche 911 GT3 Cup", Assert.Single(drivers)["CarScreenName"]);
+        }
+
+        [Fact]
+        public void Logger_WritesItsMessagesToTheLogFile()
+        {
+            var message = $"logger test {Guid.NewGuid()}";
+            DravevioLogger.Info(message);
+            DravevioLogger.Shutdown();
+
+            var logs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "dravevio.io", "Logs");
+            var file = new DirectoryInfo(logs).GetFiles("dravevio_beta_client_*.log").OrderBy(x => x.LastWriteTimeUtc).Last();
+            using var reader = new StreamReader(new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+            Assert.Contains("[Info]", reader.ReadToEnd().Split('\n').Single(x => x.Contains(message)));
+        }
+
+        [Fact]
+        public void Teleport_NeedsAJumpAndADistanceChangeOfThirtyEach()
+        {
+            Assert.True(TeleportationDetector.DidTeleport(new Vector3(30, 0, 0), Vector3.Zero));
+            Assert.False(TeleportationDetector.DidTeleport(new Vector3(29.9f, 0, 0), Vector3.Zero));
+            Assert.True(TeleportationDetector.DidTeleport(new Vector3(40, 0, 0), Vector3.Zero, 130, 100));
+            Assert.False(TeleportationDetector.DidTeleport(new Vector3(40, 0, 0), Vector3.Zero, 110, 100));
         }
 
         [Fact]
