@@ -508,7 +508,7 @@ namespace TellaVik
             // no --then start the handler
             if (!IsRunning) return HandlerStatus = HandlerStatus.Initialized;
 
-            // Listening becomes the connected state only while the game reports live data.
+            // A running handler counts as receiving data only while the game reports live data.
             if (CurrentStatus == AC_STATUS.AC_LIVE) return HandlerStatus = HandlerStatus.ReceivingData;
             
             return HandlerStatus = HandlerStatus.Running;

@@ -71,7 +71,7 @@ namespace TellaVik
                 IPEndPoint RemoteIpEndPoint = new IPEndPoint(IPAddress.Any, port);
                 byte[] received = client.EndReceive(res, ref RemoteIpEndPoint);
 
-                // Didgest before listening again: a datagram already waiting completes the next
+                // Digest before listening again: a datagram already waiting completes the next
                 // receive at once, inside BeginReceive, so digesting after it handed a backlog on
                 // newest first.
                 callback(received);

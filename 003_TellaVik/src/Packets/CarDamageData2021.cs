@@ -41,25 +41,25 @@ namespace TellaVik.Packets
     public struct CarDamageData2021
     {
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
-        public float[] m_tyresWear;             // Tyre wear (percentage)
+        public float[] m_tyresWear;             // %, per wheel
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
-        public byte[] m_tyresDamage;            // Tyre damage (percentage)
+        public byte[] m_tyresDamage;            // %, per wheel
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
-        public byte[] m_brakesDamage;           // Brakes damage (percentage)
-        public byte m_frontLeftWingDamage;      // Front left wing damage (percentage)
-        public byte m_frontRightWingDamage;     // Front right wing damage (percentage)
-        public byte m_rearWingDamage;           // Rear wing damage (percentage)
-        public byte m_floorDamage;              // Floor damage (percentage)
-        public byte m_diffuserDamage;           // Diffuser damage (percentage)
-        public byte m_sidepodDamage;            // Sidepod damage (percentage)
-        public byte m_drsFault;                 // Indicator for DRS fault, 0 = OK, 1 = fault
-        public byte m_gearBoxDamage;            // Gear box damage (percentage)
-        public byte m_engineDamage;             // Engine damage (percentage)
-        public byte m_engineMGUHWear;           // Engine wear MGU-H (percentage)
-        public byte m_engineESWear;             // Engine wear ES (percentage)
-        public byte m_engineCEWear;             // Engine wear CE (percentage)
-        public byte m_engineICEWear;            // Engine wear ICE (percentage)
-        public byte m_engineMGUKWear;           // Engine wear MGU-K (percentage)
-        public byte m_engineTCWear;             // Engine wear TC (percentage)
+        public byte[] m_brakesDamage;           // %, per wheel
+        public byte m_frontLeftWingDamage;      // %
+        public byte m_frontRightWingDamage;     // %
+        public byte m_rearWingDamage;           // %
+        public byte m_floorDamage;              // %
+        public byte m_diffuserDamage;           // %
+        public byte m_sidepodDamage;            // %
+        public byte m_drsFault;                 // 1 on a fault
+        public byte m_gearBoxDamage;            // %
+        public byte m_engineDamage;             // %
+        public byte m_engineMGUHWear;           // %
+        public byte m_engineESWear;             // %
+        public byte m_engineCEWear;             // %
+        public byte m_engineICEWear;            // %
+        public byte m_engineMGUKWear;           // %
+        public byte m_engineTCWear;             // %
     }
 }

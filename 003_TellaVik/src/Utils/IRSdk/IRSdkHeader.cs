@@ -9,11 +9,11 @@ namespace TellaVik.Utils.IRSdk
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct IRSdkVarBuf
     {
-        public Int32 tickCount;                                         // used to detect changes in data
-        public Int32 bufOffset;                                         // offset from header
+        public Int32 tickCount;                                         // tick of the row in this slot
+        public Int32 bufOffset;                                         // where the row starts, from the start of the header
 
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
-        public Int32[] pad;                                             // (16 byte align)
+        public Int32[] pad;                                             // fills the slot to 16 bytes
     };
 
     /// <summary>
@@ -22,27 +22,27 @@ namespace TellaVik.Utils.IRSdk
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct IRSdkHeader
     {
-        public Int32 ver;                                               // this api header version
-        public IRSdkStatusField status;                                 // bitfield using irsdk_StatusField
-        public Int32 tickRate;                                          // ticks per second (60 or 360 etc)
+        public Int32 ver;                                               // header version
+        public IRSdkStatusField status;                                 // connection status flags
+        public Int32 tickRate;                                          // rows written per second
 
-        // session information, updated periodicaly
-        public Int32 sessionInfoUpdate;                                 // Incremented when session info changes
-        public Int32 sessionInfoLen;                                    // Length in bytes of session info string
-        public Int32 sessionInfoOffset;                                 // Session info, encoded in YAML format
+        // the session YAML: a counter that goes up with each new text, its length and position
+        public Int32 sessionInfoUpdate;
+        public Int32 sessionInfoLen;
+        public Int32 sessionInfoOffset;
 
-        // State data, output at tickRate
-        public Int32 numVars;                                           // length of array pointed to by varHeaderOffset
-        public Int32 varHeaderOffset;                                   // offset to irsdk_varHeader[numVars] array
+        // the variables: how many headers, and where they start
+        public Int32 numVars;
+        public Int32 varHeaderOffset;
 
-        public Int32 numBuf;                                            // <= IRSdkDefines.MaxBufs
-        public Int32 bufLen;                                            // length in bytes for one line
+        public Int32 numBuf;                                            // slots of varBuf in use, at most IRSdkDefines.MaxBufs
+        public Int32 bufLen;                                            // bytes in one row
 
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
-        public Int32[] pad1;                                            // (16 byte align)
+        public Int32[] pad1;                                            // fills the header to a multiple of 16 bytes
 
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = IRSdkDefines.MaxBufs)]
-        public IRSdkVarBuf[] varBuf;                                    // buffers of data being written to
+        public IRSdkVarBuf[] varBuf;
     };
 
     /// <summary>
@@ -51,7 +51,7 @@ namespace TellaVik.Utils.IRSdk
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct IRSdkDiskSubHeader
     {
-        public Int64 SessionStartDate;                                  // time_t of the session start
+        public Int64 SessionStartDate;                                  // seconds since 1970
         public double SessionStartTime;
         public double SessionEndTime;
         public Int32 SessionLapCount;
