@@ -6,7 +6,7 @@ using dravevio.TrayIcon;
 namespace dravevio.TrayIcon.Example
 {
     /// <summary>
-    /// Puts the tray icon up with a status tooltip, a balloon and two menu entries. It ends with
+    /// Puts the tray icon up with a status tooltip, a balloon and two menu entries (Restore, Quit). It ends with
     /// the Quit entry, or after the number of seconds given as the first argument.
     /// </summary>
     static class Program
@@ -20,11 +20,11 @@ namespace dravevio.TrayIcon.Example
             var tray = new TrayIconWrapper("dravevio.io", "Telemetry client running in background.", "Resources/favicon_32x32.ico",
                 () => Console.WriteLine("Tray icon clicked"),
                 () => Console.WriteLine("Tray icon double-clicked"));
-            tray.AddContextMenuEntry("Show balloon", (s, e) => tray.ShowBalloonTip(5, () => Console.WriteLine("Balloon clicked")));
+            tray.AddContextMenuEntry("Restore", (s, e) => Console.WriteLine("Restore chosen"));
             tray.AddContextMenuEntry("Quit", (s, e) => Application.Exit());
             tray.ToolTip = "Waiting for Game Data";
             tray.Show();
-            tray.ShowBalloonTip(5);
+            tray.ShowBalloonTip(5, () => Console.WriteLine("Balloon clicked"));
             Console.WriteLine($"Tray icon shown: {tray.ToolTip}");
 
             if (args.Length > 0 && int.TryParse(args[0], out int seconds))
