@@ -117,7 +117,7 @@ namespace TellaVik
                     if (_Status == AC_STATUS.AC_OFF)
                     {
                         // session started
-                        Session = new ACCSession();
+                        Session = new ACCSession { Platform = Session.Platform, InputDevice = Session.InputDevice };
                         
                         // The pit flag has already been set on this tick, so the first driver
                         // status matches where the car is.
@@ -129,7 +129,7 @@ namespace TellaVik
                     // stopped recieving data
                     OnDidStopReceivingData?.Invoke();
 
-                    Session = new ACCSession();
+                    Session = new ACCSession { Platform = Session.Platform, InputDevice = Session.InputDevice };
                     LastKnownPosition = default;
                     DriverStatus = DriverStatus.Unknown;
                     
@@ -408,6 +408,14 @@ namespace TellaVik
 
             #endregion OnTrack Data
 
+            // Update full status
+            LastKnownPosition = gfxData.CarCoordinates[playerCarIndex];
+            IsInPits = gfxData.isInPitLane == 1;
+            // Setting the lap counter before the status means the lap still closes from the old
+            // Session before a change to AC_OFF replaces it.
+            CurrentLap = gfxData.completedLaps;
+            // The frame is stored after the lap counter moves, so the tick that raises
+            // completedLaps starts the next lap and the finished lap ends on its own last frame.
             // Frames are kept only while live and out of the pit box, so the stored lap holds only
             // driving data.
             if (gfxData.isInPit == 0 && gfxData.status == AC_STATUS.AC_LIVE) {
@@ -420,12 +428,6 @@ namespace TellaVik
                 }
             }
 
-            // Update full status
-            LastKnownPosition = gfxData.CarCoordinates[playerCarIndex];
-            IsInPits = gfxData.isInPitLane == 1;
-            // Setting the lap counter before the status means the lap still closes from the old
-            // Session before a change to AC_OFF replaces it.
-            CurrentLap = gfxData.completedLaps;
             CurrentStatus = gfxData.status;
             
             // Update in-memory session

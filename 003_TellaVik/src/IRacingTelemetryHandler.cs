@@ -834,7 +834,7 @@ namespace TellaVik
         public string GetCurrentTelemetryFileName()
         {
             IDictionary<string, object> sessionInfo = SharedMemAccess?.SessionInfo;
-            if (sessionInfo == null)
+            if (sessionInfo == null || sessionInfo.Count == 0)
             {
                 return string.Empty;
             }

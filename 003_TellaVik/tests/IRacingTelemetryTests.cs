@@ -13,11 +13,11 @@ namespace TellaVik.Tests
     {
         internal const string SessionYaml = @"---
 WeekendInfo:
- TrackName: spa
+ TrackName: nurburgring gp
  TrackID: 163
  TrackLength: 6.93 km
- TrackDisplayName: Circuit de Spa-Francorchamps
- TrackConfigName: Grand Prix Pits
+ TrackDisplayName: Nürburgring
+ TrackConfigName: Grand-Prix-Strecke
  TrackAirTemp: 25.30 C
  TrackSurfaceTemp: 31.50 C
  TrackWindDir: 1.00 rad
@@ -71,19 +71,23 @@ SessionInfo:
             ("SessionTick", IRSdkVarTypes.Int), ("SessionTime", IRSdkVarTypes.Double), ("Lap", IRSdkVarTypes.Int),
             ("LapDistPct", IRSdkVarTypes.Float), ("LapDist", IRSdkVarTypes.Float), ("Speed", IRSdkVarTypes.Float),
             ("YawNorth", IRSdkVarTypes.Float), ("VelocityX", IRSdkVarTypes.Float), ("VelocityY", IRSdkVarTypes.Float),
-            ("PlayerTrackSurface", IRSdkVarTypes.Int), ("LapLastLapTime", IRSdkVarTypes.Float),
+            ("PlayerTrackSurface", IRSdkVarTypes.Int), ("LapLastLapTime", IRSdkVarTypes.Float), ("LongAccel", IRSdkVarTypes.Float),
+            ("BrakeABSactive", IRSdkVarTypes.Bool), ("dcABSToggle", IRSdkVarTypes.Bool),
         };
+
+        private static int SizeOf(IRSdkVarTypes type) => type == IRSdkVarTypes.Double ? 8 : type == IRSdkVarTypes.Bool ? 1 : 4;
 
         /// <summary>
         /// Writes a telemetry file in the irsdk disk layout: the 112-byte header, the 32-byte disk
-        /// sub-header, 144-byte variable headers, the session YAML and one row per record.
+        /// sub-header, 144-byte variable headers, the session YAML (ISO-8859-1, as iRacing writes it)
+        /// and one row per record.
         /// </summary>
         private static string WriteTelemetryFile(string yaml, double[][] rows)
         {
             int varHeaderOffset = 144, sessionInfoOffset = varHeaderOffset + 144 * Variables.Length;
-            var yamlBytes = Encoding.ASCII.GetBytes(yaml);
+            var yamlBytes = Encoding.Latin1.GetBytes(yaml);
             int bufOffset = sessionInfoOffset + yamlBytes.Length;
-            int bufLen = Variables.Sum(v => v.Type == IRSdkVarTypes.Double ? 8 : 4);
+            int bufLen = Variables.Sum(v => SizeOf(v.Type));
 
             using var stream = new MemoryStream();
             var writer = new BinaryWriter(stream);
@@ -106,7 +110,7 @@ SessionInfo:
                 writer.Write(1);
                 writer.Write(new byte[4]);
                 writer.Write(Encoding.ASCII.GetBytes(name.PadRight(32 + 64 + 32, '\0')));
-                offset += type == IRSdkVarTypes.Double ? 8 : 4;
+                offset += SizeOf(type);
             }
             writer.Write(yamlBytes);
             foreach (var row in rows)
@@ -115,6 +119,7 @@ SessionInfo:
                 {
                     if (type == IRSdkVarTypes.Double) writer.Write(value);
                     else if (type == IRSdkVarTypes.Float) writer.Write((float)value);
+                    else if (type == IRSdkVarTypes.Bool) writer.Write(value != 0);
                     else writer.Write((int)value);
                 }
             }
@@ -125,7 +130,7 @@ SessionInfo:
         }
 
         private static double[] Row(int i, double lapDistPct, int lap) =>
-            new[] { 1000 + i, 100 + 4.0 * i, lap, lapDistPct, lapDistPct * 6930, 50, Math.PI / 2, 50, 0, (int)IRSdkTrkLoc.OnTrack, 27.5 };
+            new[] { 1000 + i, 100 + 4.0 * i, lap, lapDistPct, lapDistPct * 6930, 50, Math.PI / 2, 50, 0, (int)IRSdkTrkLoc.OnTrack, 27.5, 3.5, 1, 1 };
 
         [Fact]
         public void RecordedTelemetry_GivesTheSessionAndALapWithItsSectors()
@@ -147,13 +152,16 @@ SessionInfo:
                 {
                     var frame = mapper.MapTo(new IRacingTelemetryFrame(), access);
                     Assert.Equal(1000 + frames, frame.SessionTick);
+                    Assert.True(frame.ABSActive);
+                    Assert.True(frame.ABSToggle);
+                    Assert.Equal(3.5f, frame.AccelXYZ[0]);
                     handler.ProcessLapData(builder, frame);
                     frames++;
                 }
 
                 Assert.Equal(pcts.Length, frames);
                 var session = handler.GetSession();
-                Assert.Equal("Circuit de Spa-Francorchamps - Grand Prix Pits", handler.TrackName);
+                Assert.Equal("Nürburgring - Grand-Prix-Strecke", handler.TrackName);
                 Assert.Equal(163, session.TrackId);
                 Assert.Equal("Max Tester", handler.PlayerName);
                 Assert.Equal("Porsche 911 GT3 Cup", handler.Car);

@@ -139,7 +139,7 @@ namespace TellaVik.Packets.iRacing
         /// </summary>
         public float SteeringWheelPct => SteeringWheelAngle / (SteeringWheelAngleMax / 2);
 
-        [MapFromSdkVariable("BrakeABSActive")]
+        [MapFromSdkVariable("BrakeABSactive")]
         public bool ABSActive { get; set; }
 
         [MapFromSdkVariable]
@@ -154,7 +154,7 @@ namespace TellaVik.Packets.iRacing
         /// <summary>
         /// Order is longitudinal, lateral, vertical, matching the X, Y, Z slots.
         /// </summary>
-        [MapFromSdkVariableArray("LonAccel", "LatAccel", "VertAccel")]
+        [MapFromSdkVariableArray("LongAccel", "LatAccel", "VertAccel")]
         public float[] AccelXYZ { get; set; }
 
         [MapFromSdkVariable]
@@ -228,18 +228,18 @@ namespace TellaVik.Packets.iRacing
         public int? MGUKDeployMode { get; set; }
 
         /// <summary>
-        /// The SDK names are used exactly as written, including their spelling.
+        /// The property names are the keys the server receives; the SDK names are in the attributes.
         /// </summary>
-        [MapFromSdkVariable]
+        [MapFromSdkVariable("RRshockDefl")]
         public float? RShockDefl { get; set; }
 
-        [MapFromSdkVariable]
+        [MapFromSdkVariable("LRshockDefl")]
         public float? LRhockDefl { get; set; }
 
-        [MapFromSdkVariable]
+        [MapFromSdkVariable("RFshockDefl")]
         public float? RFhockDefl { get; set; }
 
-        [MapFromSdkVariable]
+        [MapFromSdkVariable("LFshockDefl")]
         public float? LFhockDefl { get; set; }
 
         /// <summary>

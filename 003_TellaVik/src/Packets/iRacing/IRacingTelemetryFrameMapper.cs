@@ -44,12 +44,12 @@ namespace TellaVik.Packets.iRacing
             varHeaderDictionary.TryGetValue("RPM", out CachedVarHeaders[12]);
             varHeaderDictionary.TryGetValue("SteeringWheelAngle", out CachedVarHeaders[13]);
             varHeaderDictionary.TryGetValue("SteeringWheelAngleMax", out CachedVarHeaders[14]);
-            varHeaderDictionary.TryGetValue("BrakeABSActive", out CachedVarHeaders[15]);
+            varHeaderDictionary.TryGetValue("BrakeABSactive", out CachedVarHeaders[15]);
             varHeaderDictionary.TryGetValue("Speed", out CachedVarHeaders[16]);
             varHeaderDictionary.TryGetValue("VelocityX", out CachedVarHeaders[17]);
             varHeaderDictionary.TryGetValue("VelocityY", out CachedVarHeaders[18]);
             varHeaderDictionary.TryGetValue("VelocityZ", out CachedVarHeaders[19]);
-            varHeaderDictionary.TryGetValue("LonAccel", out CachedVarHeaders[20]);
+            varHeaderDictionary.TryGetValue("LongAccel", out CachedVarHeaders[20]);
             varHeaderDictionary.TryGetValue("LatAccel", out CachedVarHeaders[21]);
             varHeaderDictionary.TryGetValue("VertAccel", out CachedVarHeaders[22]);
             varHeaderDictionary.TryGetValue("Roll", out CachedVarHeaders[23]);
@@ -167,7 +167,7 @@ namespace TellaVik.Packets.iRacing
 
             result.SteeringWheelAngle = telemetryAccess.GetCurrentValue<float>("SteeringWheelAngle");
             result.SteeringWheelAngleMax = telemetryAccess.GetCurrentValue<float>("SteeringWheelAngleMax");
-            result.ABSActive = telemetryAccess.GetCurrentValue<bool>("BrakeABSActive");
+            result.ABSActive = telemetryAccess.GetCurrentValue<bool>("BrakeABSactive");
             result.Speed = telemetryAccess.GetCurrentValue<float>("Speed");
 
             result.VelocityXYZ = new[]
@@ -179,7 +179,7 @@ namespace TellaVik.Packets.iRacing
 
             result.AccelXYZ = new[]
             {
-                telemetryAccess.GetCurrentValue<float>("LonAccel"),
+                telemetryAccess.GetCurrentValue<float>("LongAccel"),
                 telemetryAccess.GetCurrentValue<float>("LatAccel"),
                 telemetryAccess.GetCurrentValue<float>("VertAccel"),
             };

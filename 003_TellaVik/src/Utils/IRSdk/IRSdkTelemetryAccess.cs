@@ -110,7 +110,7 @@ namespace TellaVik.Utils.IRSdk
         /// </summary>
         public static IDictionary<string, object> ReadSessionInfo(Stream byteStream)
         {
-            using(var reader = new StreamReader(byteStream))
+            using(var reader = new StreamReader(byteStream, System.Text.Encoding.GetEncoding("ISO-8859-1")))
             {
                 string text = reader.ReadToEnd();
 
@@ -176,8 +176,8 @@ namespace TellaVik.Utils.IRSdk
             {
                 object data = ((IRSdkVarTypes)variableHeader.type) switch
                 {
-                    IRSdkVarTypes.Char => (object)BitConverter.ToChar(CurrentDataBuffer, variableHeader.offset),
-                    IRSdkVarTypes.Bool => (object)((BitConverter.ToChar(CurrentDataBuffer, variableHeader.offset) == 1) ? true : false),
+                    IRSdkVarTypes.Char => (object)(char)CurrentDataBuffer[variableHeader.offset],
+                    IRSdkVarTypes.Bool => (object)((CurrentDataBuffer[variableHeader.offset] == 1) ? true : false),
                     IRSdkVarTypes.Int => (object)BitConverter.ToInt32(CurrentDataBuffer, variableHeader.offset),
                     IRSdkVarTypes.BitField => (object)BitConverter.ToInt32(CurrentDataBuffer, variableHeader.offset),
                     IRSdkVarTypes.Float => (object)BitConverter.ToSingle(CurrentDataBuffer, variableHeader.offset),
