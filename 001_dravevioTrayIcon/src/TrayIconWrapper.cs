@@ -47,8 +47,7 @@ namespace dravevio.TrayIcon
             string iconPath, Action onClickAction, Action onDoubleClickAction = null)
         {
             Icon = new NotifyIcon();
-            // The icon always loads from this relative path; iconPath is not read.
-            Icon.Icon = new Icon("Resources/favicon_32x32.ico");
+            Icon.Icon = new Icon(iconPath);
             Title = title;
             // Text starts as the bare title without the " - " separator, so ToolTip reads back
             // empty until it is set.

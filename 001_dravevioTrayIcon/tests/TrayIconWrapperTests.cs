@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Xunit;
 
 namespace dravevio.TrayIcon.Tests
@@ -19,6 +21,22 @@ namespace dravevio.TrayIcon.Tests
             {
                 // Under Mono a NotifyIcon left visible keeps the process from ending.
                 tray.Hide();
+            }
+        }
+
+        [Fact]
+        public void Icon_LoadsFromThePathGiven_WhateverTheWorkingFolder()
+        {
+            var icon = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "favicon_32x32.ico");
+            var workingFolder = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            try
+            {
+                new TrayIconWrapper("dravevio.io", "", icon, null).Hide();
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(workingFolder);
             }
         }
     }
