@@ -63,7 +63,7 @@ namespace dravevio.Windows
                 return false;
             };
             Distribute.ReleaseAvailable = OnReleaseAvailable;
-            AppCenter.Start("YOUR_APPCENTER_APP_SECRET", typeof(Analytics), typeof(Crashes));
+            AppCenter.Start("YOUR_APPCENTER_APP_SECRET", typeof(Analytics), typeof(Crashes), typeof(Distribute));
             Analytics.SetEnabledAsync(true);
         }
         

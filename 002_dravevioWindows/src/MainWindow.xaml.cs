@@ -350,7 +350,9 @@ namespace dravevio.Windows {
                 AppCenter.SetUserId(result.name);
                 ClientStatus.LoginStatus = result.name;
                 ClientStatus.IsLoggedIn = true;
-                StartServerButton.IsEnabled = true;
+                // While the handlers run, Start stays disabled, so StartServer does not start them
+                // a second time.
+                StartServerButton.IsEnabled = !StopServerButton.IsEnabled;
                 return true;
             }
 
@@ -380,7 +382,7 @@ namespace dravevio.Windows {
                     AppCenter.SetUserId(result.name);
                     ClientStatus.LoginStatus = result.name;
                     ClientStatus.IsLoggedIn = true;
-                    StartServerButton.IsEnabled = true;
+                    StartServerButton.IsEnabled = !StopServerButton.IsEnabled;
                     return true;
                 }
                 return false;

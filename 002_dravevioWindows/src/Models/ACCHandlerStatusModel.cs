@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using dravevio.Windows.Services;
 using TellaVik;
 using TellaVik.Packets.AssettoCorsaCompetizione;
@@ -7,8 +8,9 @@ using CommunityToolkit.Mvvm.ComponentModel;
 namespace dravevio.Windows.Models
 {
     /// <summary>
-    /// Mirrors the receive state of the ACC telemetry handler as bindable properties. The setters
-    /// are private, so the values change only through the handler's start and stop events.
+    /// Mirrors the run and receive state of the ACC telemetry handler as bindable properties. The
+    /// setters are private, so the values change only through the handler's status changes and its
+    /// start and stop events.
     /// </summary>
     public class ACCHandlerStatusModel : ObservableObject, IACCHandlerStatusService
     {
@@ -39,10 +41,23 @@ namespace dravevio.Windows.Models
             TelemetryHandler = telemetryHandler;
             TelemetryHandler.OnDidStartReceivingData += StartReceivingData;
             TelemetryHandler.OnDidStopReceivingData += StopReceivingData;
+            TelemetryHandler.PropertyChanged += TelemetryHandler_PropertyChanged;
             HandlerRunning = false;
             // Seeds the state from the handler, so a model created while the game is already live
             // starts as receiving instead of waiting for the next start event.
             ReceivingData = TelemetryHandler.CurrentStatus == AC_STATUS.AC_LIVE;
+        }
+
+        /// <summary>
+        /// Receiving data counts as running, as it does in HandlerStatusViewModel.
+        /// </summary>
+        private void TelemetryHandler_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(AssettoCorsaCompetizioneTelemetryHandler.HandlerStatus))
+            {
+                HandlerRunning = TelemetryHandler.HandlerStatus == HandlerStatus.Running
+                                 || TelemetryHandler.HandlerStatus == HandlerStatus.ReceivingData;
+            }
         }
 
         private void StartReceivingData()
