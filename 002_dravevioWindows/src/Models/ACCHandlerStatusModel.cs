@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using dravevio.Windows.Services;
 using TellaVik;
 using TellaVik.Packets.AssettoCorsaCompetizione;
@@ -41,23 +40,21 @@ namespace dravevio.Windows.Models
             TelemetryHandler = telemetryHandler;
             TelemetryHandler.OnDidStartReceivingData += StartReceivingData;
             TelemetryHandler.OnDidStopReceivingData += StopReceivingData;
-            TelemetryHandler.PropertyChanged += TelemetryHandler_PropertyChanged;
-            HandlerRunning = false;
-            // Seeds the state from the handler, so a model created while the game is already live
-            // starts as receiving instead of waiting for the next start event.
+            TelemetryHandler.PropertyChanged += (sender, e) => UpdateHandlerRunning();
+            // Seeds the state from the handler, so a model created while the handler runs or the
+            // game is already live starts as running or receiving instead of waiting for the next
+            // change.
+            UpdateHandlerRunning();
             ReceivingData = TelemetryHandler.CurrentStatus == AC_STATUS.AC_LIVE;
         }
 
         /// <summary>
         /// Receiving data counts as running, as it does in HandlerStatusViewModel.
         /// </summary>
-        private void TelemetryHandler_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void UpdateHandlerRunning()
         {
-            if (e.PropertyName == nameof(AssettoCorsaCompetizioneTelemetryHandler.HandlerStatus))
-            {
-                HandlerRunning = TelemetryHandler.HandlerStatus == HandlerStatus.Running
-                                 || TelemetryHandler.HandlerStatus == HandlerStatus.ReceivingData;
-            }
+            HandlerRunning = TelemetryHandler.HandlerStatus == HandlerStatus.Running
+                             || TelemetryHandler.HandlerStatus == HandlerStatus.ReceivingData;
         }
 
         private void StartReceivingData()
