@@ -5,8 +5,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using DravevioServer;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TellaVik.ApiClient;
 using TellaVik.Packets.AssettoCorsaCompetizione;
@@ -124,10 +126,44 @@ namespace TellaVik.Tests
             rig.Uploader.MaxRetries = 2;
             rig.Send(F1Datagrams.LapData(1, 0, 1000, 0, 0, 10), F1Datagrams.LapData(2, 90000, 100, 0, 0, 5));
 
-            F1Rig.WaitFor(() => rig.Uploader.UploadLog.Any(x => x.Contains("lap skipped")));
+            F1Rig.WaitFor(() => { lock (rig.Uploader.UploadLog) return rig.Uploader.UploadLog.Any(x => x.Contains("lap skipped")); });
             Assert.Equal(2, rig.Uploader.UploadLog.Count(x => x.Contains("retrying again")));
             Assert.Contains(rig.Uploader.UploadLog, x => x.Contains("2/2 retries - lap skipped"));
             Assert.Empty(rig.Uploaded);
+        }
+
+        private sealed class FailingOnceEndpoint : IApiEndpoint<DravevioSession, DravevioLapTime>
+        {
+            public int Calls;
+
+            public Task<IDravevioApiResponse> SubmitLapAsync(DravevioSession session, DravevioLapTime lap)
+            {
+                if (Interlocked.Increment(ref Calls) == 1)
+                {
+                    throw new IOException("disk full");
+                }
+                return Task.FromResult<IDravevioApiResponse>(new NewDravevioApiResponse { StatusCode = HttpStatusCode.OK });
+            }
+        }
+
+        [Fact]
+        public void ThrowingUpload_IsRetried()
+        {
+            var endpoint = new FailingOnceEndpoint();
+            using var rig = new F1Rig(endpoint);
+            rig.Uploader.WaitSeconds = 1;
+            rig.Send(F1Datagrams.LapData(1, 0, 1000, 0, 0, 10), F1Datagrams.LapData(2, 90000, 100, 0, 0, 5));
+
+            F1Rig.WaitFor(() => rig.Uploaded.Count == 1);
+            Assert.Equal(2, endpoint.Calls);
+            Assert.Contains(rig.Uploader.UploadLog, x => x.Contains("0/3 retries - retrying again"));
+        }
+
+        [Fact]
+        public async Task ParseJsonResponse_AnEmptyBodyIsAJsonFailure()
+        {
+            var empty = new HttpResponseMessage(HttpStatusCode.BadGateway) { Content = new StringContent("") };
+            await Assert.ThrowsAsync<JsonSerializationException>(() => DravevioApiClient.ParseJsonResponse<NewDravevioApiResponse>(empty));
         }
 
         [Fact]

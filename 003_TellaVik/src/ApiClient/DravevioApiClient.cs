@@ -250,7 +250,8 @@ namespace TellaVik.ApiClient
                 var t = await ParseJsonResponse<DravevioHelloApiResponse>(response);
                 callback(t);
             }
-            catch (HttpRequestException e)
+            // A timeout ends as a TaskCanceledException, which is a network failure too.
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
             {
                 Crashes.TrackError(e);
                 DravevioLogger.Error($"Failed to get info from dravevio server: {e.Message}");
@@ -275,7 +276,7 @@ namespace TellaVik.ApiClient
                 DravevioLogger.Debug(response.ToString());
                 t = await ParseJsonResponse<DravevioHelloApiResponse>(response);
             }
-            catch (HttpRequestException e)
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
             {
                 Crashes.TrackError(e);
                 DravevioLogger.Error($"Failed to get info from dravevio server: {e.Message}");
@@ -392,9 +393,13 @@ namespace TellaVik.ApiClient
                  */
                 var rawJsonContent = await response.Content.ReadAsStringAsync();
                 DravevioLogger.Debug("Raw response: " + rawJsonContent);
-                // The deserialized object is used right away to set StatusCode; the method relies
-                // on the body deserializing to an object of T.
                 var t = JsonConvert.DeserializeObject<T>(rawJsonContent);
+                // An empty body gives null for a class T (a struct T already throws), so both end
+                // as the same JSON failure.
+                if (t == null)
+                {
+                    throw new JsonSerializationException($"No JSON content found for {typeof(T).Name}");
+                }
                 // The status always comes from the HTTP response, never from the JSON body, so a
                 // non-success reply that still parses keeps its real code, for example 401.
                 t.StatusCode = response.StatusCode;

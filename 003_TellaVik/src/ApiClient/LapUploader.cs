@@ -34,7 +34,7 @@ namespace TellaVik.ApiClient
 
         public override string ToString()
         {
-            return string.Format("Status: {0} Message: {1} - Errors: {2}", StatusCode, Message, Errors);
+            return string.Format("Status: {0} Message: {1} - Errors: {2}", StatusCode, Message, string.Join(", ", Errors));
         }
     }
 
@@ -106,7 +106,18 @@ namespace TellaVik.ApiClient
             where TLap : IDravevioLapTime
         {
             DravevioLogger.Debug("Start uploading lap ...");
-            IDravevioApiResponse response = await apiEndpoint.SubmitLapAsync(session, lap);
+            IDravevioApiResponse response;
+            try
+            {
+                response = await apiEndpoint.SubmitLapAsync(session, lap);
+            }
+            catch (Exception e)
+            {
+                // This runs in an async void work item or timer callback, where an exception would
+                // end the process; a throwing endpoint counts as a failed upload and is retried.
+                DravevioLogger.Error($"Lap upload threw {e.GetType().Name}: {e.Message}");
+                response = new NewDravevioApiResponse() { StatusCode = HttpStatusCode.ServiceUnavailable };
+            }
 
             switch (response.StatusCode)
             {
@@ -115,8 +126,9 @@ namespace TellaVik.ApiClient
                         OnLapUploaded?.Invoke(this, lap);
                     }
                     // UploadLog is changed from pool and timer threads, not from the thread that
-                    // created it.
-                    UploadLog.Add(string.Format("{0}: {1} Lap uploaded for {2} v.{3}", DateTime.Now, lap.Time.ToString(@"m\:ss\.fff"), session.SimName, session.Version));
+                    // created it, so every change holds the lock on the collection (the lock a bound
+                    // view can share through EnableCollectionSynchronization).
+                    lock (UploadLog) UploadLog.Add(string.Format("{0}: {1} Lap uploaded for {2} v.{3}", DateTime.Now, lap.Time.ToString(@"m\:ss\.fff"), session.SimName, session.Version));
                     DravevioLogger.Info(lap.Time.ToString(@"m\:ss\.fff") + " Lap uploaded for " + session.SimName + " v." + session.Version);
                     break;
 
@@ -125,19 +137,23 @@ namespace TellaVik.ApiClient
                     // with 0, 1, 2 and 3.
                     if (retries < MaxRetries)
                     {
-                        UploadLog.Add(string.Format("{0}: {1:m\\:ss\\.fff} Lap upload failed - {2}/{3} retries - retrying again in {4} seconds.", DateTime.Now, lap.Time, retries, MaxRetries, WaitSeconds));
+                        lock (UploadLog) UploadLog.Add(string.Format("{0}: {1:m\\:ss\\.fff} Lap upload failed - {2}/{3} retries - retrying again in {4} seconds.", DateTime.Now, lap.Time, retries, MaxRetries, WaitSeconds));
                         DravevioLogger.Error(string.Format("{0:m\\:ss\\.fff} Lap upload failed - {1}/{2} retries - retrying again in {3} seconds.", lap.Time, retries, MaxRetries, WaitSeconds));
 
                         // WaitSeconds is converted to milliseconds, so 3 gives 3000.
                         System.Timers.Timer timer = new System.Timers.Timer(WaitSeconds * 1000);
-                        timer.Elapsed += async (object sender, ElapsedEventArgs timerEventArgs) => await ProcessLap(session, lap, apiEndpoint, notify, ++retries);
-                        // Fires only once; every retry creates its own timer.
+                        timer.Elapsed += async (object sender, ElapsedEventArgs timerEventArgs) =>
+                        {
+                            timer.Dispose();
+                            await ProcessLap(session, lap, apiEndpoint, notify, ++retries);
+                        };
+                        // Fires only once; every retry creates its own timer, disposed when it fires.
                         timer.AutoReset = false;
                         timer.Start();
                     }
                     else
                     {
-                        UploadLog.Add(string.Format("{0}: {1:m\\:ss\\.fff} Lap upload failed - {2}/{3} retries - lap skipped", DateTime.Now, lap.Time, retries, MaxRetries));
+                        lock (UploadLog) UploadLog.Add(string.Format("{0}: {1:m\\:ss\\.fff} Lap upload failed - {2}/{3} retries - lap skipped", DateTime.Now, lap.Time, retries, MaxRetries));
                         DravevioLogger.Error(string.Format("{0}: {1:m\\:ss\\.fff} Lap upload failed - {2}/{3} retries - lap skipped", DateTime.Now, lap.Time, retries, MaxRetries));
                     }
                     break;
