@@ -19,9 +19,13 @@ namespace TellaVik
             this.callback = callback;
         }
 
+        /// <summary>
+        /// Listens on port v with no callback; the datagrams are received and dropped.
+        /// </summary>
         public AsyncUDPClient(int v)
         {
             this.v = v;
+            this.port = v;
         }
 
         public void StartClient()
@@ -44,12 +48,13 @@ namespace TellaVik
 
         /// <summary>
         /// Close disposes the socket, so a receive still pending may end in the
-        /// ObjectDisposedException handled in Recv.
+        /// ObjectDisposedException handled in Recv. The flag is cleared first, so Recv does not
+        /// listen again on the closed socket.
         /// </summary>
         public void StopClient()
         {
-            client?.Close();
             isListening = false;
+            client?.Close();
         }
 
         /// <summary>
@@ -74,7 +79,7 @@ namespace TellaVik
                 // Digest before listening again: a datagram already waiting completes the next
                 // receive at once, inside BeginReceive, so digesting after it handed a backlog on
                 // newest first.
-                callback(received);
+                callback?.Invoke(received);
 
                 // Keep listening
                 client.BeginReceive(new AsyncCallback(Recv), null);
@@ -83,6 +88,17 @@ namespace TellaVik
             {
                 DravevioLogger.Debug("Client has been disposed");
                 Crashes.TrackError(e);
+            }
+            catch (SocketException e)
+            {
+                // A receive error such as a connection reset reported for an earlier datagram
+                // leaves the socket usable, so listening goes on unless StopClient closed it.
+                DravevioLogger.Debug(e.Message);
+                Crashes.TrackError(e);
+                if (isListening)
+                {
+                    client.BeginReceive(new AsyncCallback(Recv), null);
+                }
             }
         }
     }

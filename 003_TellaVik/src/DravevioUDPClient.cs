@@ -35,8 +35,8 @@ public class DravevioUDPClient {
             _ListeningPort = listeningPort.Value;
         }
         _Socket.SetSocketOption(
-            SocketOptionLevel.IP,
-            SocketOptionName.IpTimeToLive,
+            SocketOptionLevel.Socket,
+            SocketOptionName.DontRoute,
             true ); // dont' route
     }
     
@@ -59,10 +59,30 @@ public class DravevioUDPClient {
                         return;
                     }
                     State so = (State) ar.AsyncState;
-                    // Returns the datagram's byte count and records its sender in _EndPointFrom.
-                    int bytes = _Socket.EndReceiveFrom(ar, ref _EndPointFrom);
-                    // Starts the next receive before printing, which keeps the receive loop going
-                    // for every packet.
+                    try {
+                        // Returns the datagram's byte count and records its sender in _EndPointFrom.
+                        int bytes = _Socket.EndReceiveFrom(ar, ref _EndPointFrom);
+                        // ASCII decoding turns every byte above 127 into '?', so binary telemetry
+                        // prints only partly readable. It prints before the next receive starts,
+                        // which writes the next datagram and its sender over the same buffer and
+                        // endpoint.
+                        Console.WriteLine("RECV: {0}: {1}, {2}",
+                            _EndPointFrom.ToString(),
+                            bytes,
+                            Encoding.ASCII.GetString(
+                                so.Buffer,
+                                0,
+                                bytes) );
+                    }
+                    catch ( SocketException e ) {
+                        // A receive error such as a connection reset leaves the socket usable.
+                        DravevioLogger.Debug(e.Message);
+                    }
+                    catch ( ObjectDisposedException ) {
+                        // StopListening closed the socket while this receive ended.
+                        return;
+                    }
+                    // Starts the next receive, which keeps the receive loop going for every packet.
                     _Socket.BeginReceiveFrom(
                         _SocketState.Buffer,
                         0,
@@ -71,15 +91,6 @@ public class DravevioUDPClient {
                         ref _EndPointFrom,
                         _AsyncReceiveCallback,
                         so );
-                    // ASCII decoding turns every byte above 127 into '?', so binary telemetry
-                    // prints only partly readable.
-                    Console.WriteLine("RECV: {0}: {1}, {2}",
-                        _EndPointFrom.ToString(),
-                        bytes,
-                        Encoding.ASCII.GetString(
-                            so.Buffer,
-                            0,
-                            bytes) );
                 }),
             _SocketState );
         DravevioLogger.Info($"No listening on port {_ListeningPort}");

@@ -269,6 +269,22 @@ namespace TellaVik.Tests
         }
 
         [Fact]
+        public void AsyncUDPClient_WithoutACallback_ListensOnItsPort()
+        {
+            int port = F1Rig.FreeUdpPort();
+            var client = new AsyncUDPClient(port);
+            client.StartClient();
+            try
+            {
+                Assert.Throws<SocketException>(() => new UdpClient(port));
+            }
+            finally
+            {
+                client.StopClient();
+            }
+        }
+
+        [Fact]
         public void StartHandler_FailsWhenThePortIsTaken()
         {
             using var taken = new UdpClient(0);
