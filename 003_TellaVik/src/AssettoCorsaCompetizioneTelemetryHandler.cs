@@ -72,11 +72,13 @@ namespace TellaVik
             {
                 if (_CurrentLap == value) return;
                 var wasNull = _CurrentLap == null;
+                // A count that goes down (a session restart or the menu) ends no lap.
+                var wentDown = value < _CurrentLap;
                 _CurrentLap = value;
                 // The lap just left is the new count minus one; e.g. moving from 3 to 4 completed
                 // laps hands 3 to BeginNewLap, and going back to null passes 1. The first non-null
-                // value reports no lap, since wasNull is true.
-                BeginNewLap((CurrentLap - 1) ?? 1, wasNull);
+                // value and a lower count report no lap; their frames are dropped.
+                BeginNewLap((CurrentLap - 1) ?? 1, wasNull || wentDown);
             }
         }
         int IDravevioTelemetryHandler.CurrentLap => CurrentLap ?? 0;
@@ -319,7 +321,20 @@ namespace TellaVik
                 {
                     Interval = 16,
                 };
-                UpdateTimer.Elapsed += UpdateTimer_Elapsed;
+                // A tick that outlasts the interval makes the next one skip, so two ticks never
+                // share the lap and status state.
+                UpdateTimer.Elapsed += (sender, e) =>
+                {
+                    if (!System.Threading.Monitor.TryEnter(UpdateTimer)) return;
+                    try
+                    {
+                        UpdateTimer_Elapsed(sender, e);
+                    }
+                    finally
+                    {
+                        System.Threading.Monitor.Exit(UpdateTimer);
+                    }
+                };
                 UpdateTimer.Enabled = true;
             }
             catch (FileNotFoundException ex)
@@ -402,9 +417,9 @@ namespace TellaVik
             frame.DistanceTravelled = gfxData.distanceTraveled;
             frame.Penalty = gfxData.penalty;
             frame.PenaltyTime = gfxData.penaltyTime;
-            // completedLaps counts finished laps, so it is one higher than this value; e.g. 5
-            // completed laps gives LapNumber 4.
-            frame.LapNumber = gfxData.completedLaps - 1;
+            // Laps count from 0: the lap driven after 4 completed laps is lap 4, the number
+            // BeginNewLap reports for it when completedLaps reaches 5.
+            frame.LapNumber = gfxData.completedLaps;
 
             #endregion OnTrack Data
 
