@@ -248,7 +248,7 @@ namespace TellaVik
             {
                 Thread.CurrentThread.Priority = ThreadPriority.AboveNormal;
                 DravevioLogger.Info($"Enter iracing telemetry watcher loop - polling interval: {_pollingInterval.TotalMilliseconds} ms");
-                EventWaitHandle dataValidEvent = EventWaitHandle.OpenExisting(@"Local\IRSDKDataValidEvent");
+                using EventWaitHandle dataValidEvent = EventWaitHandle.OpenExisting(@"Local\IRSDKDataValidEvent");
                 int retryCounter = 0;
 
                 while (true)
@@ -312,8 +312,9 @@ namespace TellaVik
             try
             {
 
-                // Skipped only when the mapped file exists but the sim is not connected.
-                if (ConnectionStatus != ConnectionStatusEnum.Connected && MemoryMappedFile != null)
+                // Skipped when the sim is not connected or the mapped file is gone, as after a
+                // stop.
+                if (ConnectionStatus != ConnectionStatusEnum.Connected || MemoryMappedFile == null)
                 {
                     // no connection to iracing 
                     return;
@@ -545,6 +546,7 @@ namespace TellaVik
                     DravevioLogger.Error($"Session tick identical - Session ticks: {frame.SessionTick} -  Buffer numbers: {telemetryAccess.CurrentBufferNumber}-{lastBufferNumber}");
                 }
 
+                var lastFrame = CurrentLapBuilder.LastFrame;
                 try
                 {
                     ProcessLapData(CurrentLapBuilder, frame);
@@ -555,7 +557,7 @@ namespace TellaVik
 
                     var attachments = new[]
                     {
-                            ErrorAttachmentLog.AttachmentWithText(CurrentLapBuilder.LastFrame != null ? JsonConvert.SerializeObject(frame, Formatting.Indented) : string.Empty, "lastFrame"),
+                            ErrorAttachmentLog.AttachmentWithText(lastFrame != null ? JsonConvert.SerializeObject(lastFrame, Formatting.Indented) : string.Empty, "lastFrame"),
                             ErrorAttachmentLog.AttachmentWithText(JsonConvert.SerializeObject(frame, Formatting.Indented), "currentFrame")
                         };
                     Crashes.TrackError(e,  null, attachments);
@@ -710,7 +712,7 @@ namespace TellaVik
                         catch (Exception e) when (e is ArgumentException or InvalidOperationException)
                         {
                             DravevioLogger.Error($"Failed to calculate start time for Sector #{CurrentLapBuilder.CurrentSector.SectorStartOffset} defaulting to time in current frame\nReason: {e.Message}");
-                            builder.CurrentSector.Time = currentFrame.SessionTime;
+                            builder.CurrentSector.SectorStartOffset = currentFrame.SessionTime;
                         }
 
                     }
@@ -888,7 +890,8 @@ namespace TellaVik
             {
                 // Only the header struct at the start of the mapping is read, to check the status
                 // field.
-                IRSdkHeader header = PacketConversionUtils.ByteArrayToStructure<IRSdkHeader>(new BinaryReader(MemoryMappedFile.CreateViewStream()).ReadBytes(Marshal.SizeOf(typeof(IRSdkHeader))));
+                using var headerReader = new BinaryReader(MemoryMappedFile.CreateViewStream());
+                IRSdkHeader header = PacketConversionUtils.ByteArrayToStructure<IRSdkHeader>(headerReader.ReadBytes(Marshal.SizeOf(typeof(IRSdkHeader))));
 
                 if (header.status == IRSdkStatusField.Connected)
                 {
@@ -947,7 +950,7 @@ namespace TellaVik
             var pollingToken = PollingTokenSource.Token;
 
             _ = Task.Factory.StartNew(
-                    () => { PollingLoop(PollingTokenSource.Token); },
+                    () => { PollingLoop(pollingToken); },
                     TaskCreationOptions.LongRunning)
                 .ContinueWith(
                     task =>
@@ -957,6 +960,10 @@ namespace TellaVik
                         Crashes.TrackError(exception);
                         Errors.Add(exception);
                         HandlerStatus = HandlerStatus.Error;
+                        // The loop is gone, so the sim counts as disconnected and the 3 s search
+                        // looks for it again, as after a closed session.
+                        ConnectionStatus = ConnectionStatusEnum.Disconnected;
+                        UpdateConnectionTimer.Start();
                     },
                     TaskContinuationOptions.OnlyOnFaulted)
                 .ContinueWith(

@@ -72,7 +72,7 @@ SessionInfo:
             ("LapDistPct", IRSdkVarTypes.Float), ("LapDist", IRSdkVarTypes.Float), ("Speed", IRSdkVarTypes.Float),
             ("YawNorth", IRSdkVarTypes.Float), ("VelocityX", IRSdkVarTypes.Float), ("VelocityY", IRSdkVarTypes.Float),
             ("PlayerTrackSurface", IRSdkVarTypes.Int), ("LapLastLapTime", IRSdkVarTypes.Float), ("LongAccel", IRSdkVarTypes.Float),
-            ("BrakeABSactive", IRSdkVarTypes.Bool), ("dcABSToggle", IRSdkVarTypes.Bool),
+            ("RRshockDefl", IRSdkVarTypes.Float), ("BrakeABSactive", IRSdkVarTypes.Bool), ("dcABSToggle", IRSdkVarTypes.Bool),
         };
 
         private static int SizeOf(IRSdkVarTypes type) => type == IRSdkVarTypes.Double ? 8 : type == IRSdkVarTypes.Bool ? 1 : 4;
@@ -130,7 +130,7 @@ SessionInfo:
         }
 
         private static double[] Row(int i, double lapDistPct, int lap) =>
-            new[] { 1000 + i, 100 + 4.0 * i, lap, lapDistPct, lapDistPct * 6930, 50, Math.PI / 2, 50, 0, (int)IRSdkTrkLoc.OnTrack, 27.5, 3.5, 1, 1 };
+            new[] { 1000 + i, 100 + 4.0 * i, lap, lapDistPct, lapDistPct * 6930, 50, Math.PI / 2, 50, 0, (int)IRSdkTrkLoc.OnTrack, 27.5, 3.5, 0.25, 1, 1 };
 
         [Fact]
         public void RecordedTelemetry_GivesTheSessionAndALapWithItsSectors()
@@ -155,6 +155,7 @@ SessionInfo:
                     Assert.True(frame.ABSActive);
                     Assert.True(frame.ABSToggle);
                     Assert.Equal(3.5f, frame.AccelXYZ[0]);
+                    Assert.Equal(0.25f, frame.RShockDefl);
                     handler.ProcessLapData(builder, frame);
                     frames++;
                 }

@@ -153,10 +153,10 @@ namespace TellaVik.Packets.iRacing
             result.SessionTick = telemetryAccess.GetCurrentValue<long>("SessionTick");
             result.SessionState = (IRSdkSessionState)telemetryAccess.GetCurrentValue<int>("SessionState");
 
-            result.CurrentLapTime = TimeSpan.FromSeconds(telemetryAccess.GetCurrentValue<long>("LapCurrentLapTime"));
+            result.CurrentLapTime = TimeSpan.FromSeconds(telemetryAccess.GetCurrentValue<float>("LapCurrentLapTime"));
             result.LapDist = telemetryAccess.GetCurrentValue<float>("LapDist");
             result.LapDistPct = telemetryAccess.GetCurrentValue<float>("LapDistPct");
-            result.LapNumber = telemetryAccess.GetCurrentValue<int>("LapNumber");
+            result.LapNumber = telemetryAccess.GetCurrentValue<int>("Lap");
             result.TrackSurface = (IRSdkTrkLoc)telemetryAccess.GetCurrentValue<int>("PlayerTrackSurface");
 
             result.Throttle = telemetryAccess.GetCurrentValue<float>("Throttle");

@@ -82,7 +82,10 @@ namespace TellaVik.Utils.IRSdk
 
 		public override void UpdateData()
 		{
-			Header = ReadHeader(CreateViewStream());
+			using (var headerStream = CreateViewStream())
+			{
+				Header = ReadHeader(headerStream);
+			}
 			if (Header.ver > CurrentHeaderVersion) // Update only when new version is found
 			{
 				try
@@ -187,8 +190,10 @@ namespace TellaVik.Utils.IRSdk
 				// Initialize data buffer
 				var dataBuffer = new byte[Header.bufLen];
 				// Read from memory
-				var dataStream = MappedFile.CreateViewStream(vbuf.bufOffset, Header.bufLen);
-				dataStream.Read(dataBuffer, 0, Header.bufLen);
+				using (var dataStream = MappedFile.CreateViewStream(vbuf.bufOffset, Header.bufLen))
+				{
+					dataStream.Read(dataBuffer, 0, Header.bufLen);
+				}
 				BufferQueue.Enqueue((vbuf, dataBuffer));
 			}
 		}

@@ -117,7 +117,7 @@ namespace TellaVik.Utils.IRSdk
             }
             catch (Exception ex) when (ex is ArgumentException || ex is IOException || ex is ObjectDisposedException || ex is InvalidOperationException)
             {
-                throw new InvalidOperationException("Failed to read header from shared memory");
+                throw new InvalidOperationException("Failed to read the disk header - see inner exception", ex);
             }
         }
 
@@ -142,7 +142,7 @@ namespace TellaVik.Utils.IRSdk
                 long offset = Header.varBuf[0].bufOffset + ((long)CurrentBufferNumber * Header.bufLen);
                 byte[] data;
 
-                using (var accessor = FileSystem.File.OpenRead(FilePath))
+                using (var accessor = FileSystem.FileStream.Create(FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     if (Header.bufLen < 0 || Header.bufLen > accessor.Length || offset < 0 || offset > accessor.Length)
                     {
