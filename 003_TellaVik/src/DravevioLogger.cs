@@ -12,6 +12,8 @@ namespace TellaVik
         static readonly StreamWriter sw;
         private static readonly string LogSessionId;
         private static DateTime LastFlush { get; set; }
+        // Callers log from several threads; the writer and LastFlush are used under this lock.
+        private static readonly object WriteLock = new object();
 
         static DravevioLogger()
         {
@@ -42,8 +44,11 @@ namespace TellaVik
 
         public static void Shutdown()
         {
-            sw?.WriteLine($"===== Session Ended {LogSessionId} at {DateTime.Now:d} {DateTime.Now:t} =====\n\n");
-            sw?.Flush();
+            lock (WriteLock)
+            {
+                sw?.WriteLine($"===== Session Ended {LogSessionId} at {DateTime.Now:d} {DateTime.Now:t} =====\n\n");
+                sw?.Flush();
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -97,12 +102,15 @@ namespace TellaVik
                 var message = $"[{lvl}][{DateTime.Now:d} at {DateTime.Now:hh:mm:ss}]: {msg} by {fileName}::{memberName}:{lineNumber}";
 
                 Trace.WriteLine(message);
-                sw.WriteLine(message);
-                var now = DateTime.Now;
-                if (now > LastFlush.AddMilliseconds(100))
+                lock (WriteLock)
                 {
-                    LastFlush = now;
-                    sw.Flush();
+                    sw.WriteLine(message);
+                    var now = DateTime.Now;
+                    if (now > LastFlush.AddMilliseconds(100))
+                    {
+                        LastFlush = now;
+                        sw.Flush();
+                    }
                 }
             }
             catch (Exception e)

@@ -28,7 +28,7 @@ namespace TellaVik.Tests
             try
             {
                 var date = ((IDravevioLapTime)lap).Date;
-                var file = Path.Combine(folder, $"{date:MMddyy}", $"{date:hh_mm}_#4_01_23_500");
+                var file = Path.Combine(folder, $"{date:MMddyy}", $"{date:HH_mm}_#4_01_23_500");
                 var json = JObject.Parse(File.ReadAllText(file));
                 Assert.Equal(7, (int)json["session"]["trackId"]);
                 Assert.Equal(83.5, (double)json["lap"]["totalTime"]);
@@ -37,6 +37,13 @@ namespace TellaVik.Tests
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void SessionClone_KeepsTheF1_22Fields()
+        {
+            var clone = new DravevioSession("F1") { gameMode = 5, ruleSet = 1, timeOfDay = 780, sessionLength = 3 }.Clone();
+            Assert.Equal((5, 1, 780, 3), (clone.gameMode, clone.ruleSet, (int)clone.timeOfDay, clone.sessionLength));
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace TellaVik.ApiClient
         where TLap : IDravevioLapTime
     {
         /// <summary>
-        /// Base folder is located in AppData/Local/dravevio.io/LapData/[SimName]/MMDDYY/hh_mm_#[LapNumber]_[lap-time]
+        /// Base folder is located in AppData/Local/dravevio.io/LapData/[SimName]/MMDDYY/HH_mm_#[LapNumber]_[lap-time]
         /// </summary>
         private static string BaseFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "dravevio.io", "LapData");
         
@@ -39,9 +39,9 @@ namespace TellaVik.ApiClient
             Directory.CreateDirectory(folderPath);
 
             // Adding the lap time to DateTime.MinValue allows it to be formatted as minutes,
-            // seconds and milliseconds; hh is a 12-hour clock, so morning and evening laps with
-            // the same number and time share a name.
-            var fileName = $"{lap.Date:hh_mm}_#{lap.LapNumber}_{DateTime.MinValue.Add(lap.Time):mm_ss_fff}";
+            // seconds and milliseconds; HH is the 24-hour clock, so morning and evening laps with
+            // the same number and time get different names.
+            var fileName = $"{lap.Date:HH_mm}_#{lap.LapNumber}_{DateTime.MinValue.Add(lap.Time):mm_ss_fff}";
             var path = Path.Combine(folderPath, fileName);
 
             // StreamWriter overwrites any existing file at that path.

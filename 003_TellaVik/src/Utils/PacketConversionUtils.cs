@@ -42,11 +42,16 @@ namespace TellaVik.Utils
                 byte[] buffer = new byte[size];
 
                 IntPtr ptr = Marshal.AllocHGlobal(size);
-                Marshal.StructureToPtr<T>(value, ptr, true);
-                Marshal.Copy(ptr, buffer, 0, size);
-                // Freed only on the success path; if StructureToPtr or Copy throws, the catch
-                // returns without freeing it.
-                Marshal.FreeHGlobal(ptr);
+                try
+                {
+                    Marshal.StructureToPtr<T>(value, ptr, true);
+                    Marshal.Copy(ptr, buffer, 0, size);
+                }
+                finally
+                {
+                    // Freed also when StructureToPtr or Copy throws.
+                    Marshal.FreeHGlobal(ptr);
+                }
 
                 return buffer;
             }

@@ -24,9 +24,9 @@ namespace TellaVik.Packets.iRacing
 
         public async Task<IDravevioApiResponse> SubmitLapAsync(IRacingSession session, IRacingLapPackage lap)
         {
-            // hh is the 12-hour clock, so laps at 01:00 and 13:00 with the same number get the
-            // same file name.
-            string fileName = string.Format("{0:hh_mm_ss}_lap_{1}", DateTime.Now, lap.LapNumber);
+            // HH is the 24-hour clock, so laps at 01:00 and 13:00 with the same number get
+            // different file names.
+            string fileName = string.Format("{0:HH_mm_ss}_lap_{1}", DateTime.Now, lap.LapNumber);
             string sessionDirectory = Path.Combine(FilePath, string.Format("Laps_{0:yyyy_MM_dd}", DateTime.Today));
             Directory.CreateDirectory(sessionDirectory);
             string filePath = Path.Combine(sessionDirectory, fileName);
@@ -44,9 +44,8 @@ namespace TellaVik.Packets.iRacing
                 }
             );
 
-            // OpenOrCreate does not truncate; writing shorter content over an existing file leaves
-            // its old tail after the new JSON.
-            using (FileStream stream = File.Open(filePath, FileMode.OpenOrCreate))
+            // Create truncates an existing file, so no old tail is left after the new JSON.
+            using (FileStream stream = File.Open(filePath, FileMode.Create))
             {
                 using (StreamWriter writer = new StreamWriter(stream, Encoding.UTF8))
                 {
