@@ -566,7 +566,7 @@ namespace TellaVik
             return sessionType != AC_SESSION_TYPE.AC_UNKNOWN;
         }
 
-        private void BeginNewLap(int currentLapNumber, bool wasNull)
+        private void BeginNewLap(int completedLapNumber, bool dropLap)
         {
             if (IsDrivingSession(Session.SessionType))
             {
@@ -576,12 +576,11 @@ namespace TellaVik
                 var lapData = LapData.OrderBy(o => o.Value.PacketId).ToDictionary(entry => entry.Key, entry => entry.Value);
                 LapData.Clear();
 
-                DravevioLogger.Debug($"Current lap: {currentLapNumber}");
+                DravevioLogger.Debug($"Current lap: {completedLapNumber}");
 
                 // Note: When you first enter the track, the game sets your current lap to 1 --this lap won't track data
-                if (!wasNull)
+                if (!dropLap)
                 {
-                    var completedLapNumber = currentLapNumber;
                     DravevioLogger.Debug($"{completedLapNumber} completed");
 
                     // Callback the lap --we need to do this before we re-init the lapData var

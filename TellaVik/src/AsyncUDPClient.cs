@@ -11,7 +11,6 @@ namespace TellaVik
         private UdpClient client;
         private DidReceivePacketDelegate callback;
         public bool isListening;
-        private int v;
 
         public AsyncUDPClient(int port, DidReceivePacketDelegate callback)
         {
@@ -20,12 +19,11 @@ namespace TellaVik
         }
 
         /// <summary>
-        /// Listens on port v with no callback; the datagrams are received and dropped.
+        /// Listens on the port with no callback; the datagrams are received and dropped.
         /// </summary>
-        public AsyncUDPClient(int v)
+        public AsyncUDPClient(int port)
         {
-            this.v = v;
-            this.port = v;
+            this.port = port;
         }
 
         public void StartClient()

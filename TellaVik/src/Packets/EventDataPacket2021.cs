@@ -32,12 +32,12 @@ namespace TellaVik.Packets
         }
     }
 
-    public struct FastesLapEventDetails
+    public struct FastestLapEventDetails
     {
         public byte VehicleIdx;
         public float LapTime;
 
-        public FastesLapEventDetails Fill(byte[] bytes)
+        public FastestLapEventDetails Fill(byte[] bytes)
         {
             using (BinaryReader binaryReader = new BinaryReader(new MemoryStream(bytes)))
             {

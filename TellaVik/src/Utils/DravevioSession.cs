@@ -13,20 +13,20 @@ namespace TellaVik.Utils
         /// </summary>
         public int sessionType
         {
-            get => sessionType1;
+            get => _sessionType;
             set
             {
-                this.sessionType1 = value;
+                this._sessionType = value;
                 OnPropertyChanged("sessionType");
             }
         }
 
         public int trackId
         {
-            get => trackId1;
+            get => _trackId;
             set
             {
-                this.trackId1 = value;
+                this._trackId = value;
                 OnPropertyChanged("trackId");
             }
         }
@@ -38,20 +38,20 @@ namespace TellaVik.Utils
         public int weather;
         public int teamId
         {
-            get => teamId1;
+            get => _teamId;
             set
             {
-                this.teamId1 = value;
+                this._teamId = value;
                 OnPropertyChanged("teamId");
             }
         }
         public string playerName;
         public DriverStatus driverStatus
         {
-            get => driverStatus1;
+            get => _driverStatus;
             set
             {
-                this.driverStatus1 = value;
+                this._driverStatus = value;
                 OnPropertyChanged("driverStatus");
             }
         }
@@ -169,10 +169,10 @@ namespace TellaVik.Utils
         /// Any handler attached after construction never sees the constructor's assignments.
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged;
-        private int sessionType1;
-        private int trackId1;
-        private int teamId1;
-        private DriverStatus driverStatus1;
+        private int _sessionType;
+        private int _trackId;
+        private int _teamId;
+        private DriverStatus _driverStatus;
         protected virtual void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -16,15 +16,15 @@ namespace TellaVik.Utils
         {
             // Pinning keeps the array from moving while its address is read; the array must hold
             // at least as many bytes as the marshalled size of T.
-            var gCHandle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            var gcHandle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
             try
             {
-                return (T)Marshal.PtrToStructure(gCHandle.AddrOfPinnedObject(), typeof(T));
+                return (T)Marshal.PtrToStructure(gcHandle.AddrOfPinnedObject(), typeof(T));
             }
             finally
             {
                 // Frees the handle even if marshalling throws, so the array is not left pinned.
-                gCHandle.Free();
+                gcHandle.Free();
             }
         }
 

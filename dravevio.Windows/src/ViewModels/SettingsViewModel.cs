@@ -24,7 +24,7 @@ namespace dravevio.Windows.ViewModels
             ValidationFailed
         }
         
-        private bool _canOpen;
+        private bool _canEdit;
 
         private ITokenValidator ApiKeyValidator { get; }
         
@@ -126,8 +126,8 @@ namespace dravevio.Windows.ViewModels
 
         public bool CanEdit
         {
-            get => _canOpen;
-            set => SetProperty(ref _canOpen, value);
+            get => _canEdit;
+            set => SetProperty(ref _canEdit, value);
         }
 
 

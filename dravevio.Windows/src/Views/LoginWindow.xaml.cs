@@ -71,7 +71,7 @@ namespace dravevio.Windows.Views
             }
         }
 
-        private void EmailTextBlock_KeyDown(object sender, KeyEventArgs e)
+        private void EmailTextBox_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter)
             {

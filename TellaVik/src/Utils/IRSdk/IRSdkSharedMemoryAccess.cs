@@ -111,15 +111,15 @@ namespace TellaVik.Utils.IRSdk
 					// Re-reads the same region to attach the raw bytes to the crash report.
 					using (var stream = CreateViewStream(Header.varHeaderOffset, Marshal.SizeOf(typeof(IRSdkVarHeader)) * Header.numVars))
 					{
-						byte[] stuff = new byte[stream.Length];
-						stream.Read(stuff, 0, stuff.Length);
+						byte[] rawHeaders = new byte[stream.Length];
+						stream.Read(rawHeaders, 0, rawHeaders.Length);
 						Microsoft.AppCenter.Crashes.Crashes.TrackError(
 							ex,
 							ctx,
 							Microsoft.AppCenter.Crashes.ErrorAttachmentLog.AttachmentWithBinary(
-								stuff,
+								rawHeaders,
 								"VarHeadersDump",
-								$"IRSdskVarHeader[{Header.numVars}]"
+								$"IRSdkVarHeader[{Header.numVars}]"
 							)
 						);
 					}
