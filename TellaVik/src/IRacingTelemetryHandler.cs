@@ -248,7 +248,7 @@ namespace TellaVik
             {
                 Thread.CurrentThread.Priority = ThreadPriority.AboveNormal;
                 DravevioLogger.Info($"Enter iracing telemetry watcher loop - polling interval: {_pollingInterval.TotalMilliseconds} ms");
-                using EventWaitHandle dataValidEvent = EventWaitHandle.OpenExisting(@"Local\IRSDKDataValidEvent");
+                using EventWaitHandle dataValidEvent = EventWaitHandle.OpenExisting(IRSdkDefines.DataValidEventName);
                 int retryCounter = 0;
 
                 while (true)
@@ -359,7 +359,7 @@ namespace TellaVik
             {
                 PollingTimerElapsedRunning = false;
                 stopWatch.Stop();
-                if (stopWatch.ElapsedMilliseconds > 16)
+                if (stopWatch.ElapsedMilliseconds > _pollingInterval.TotalMilliseconds)
                 {
                     DravevioLogger.Error($"Update tick took longer than 16ms - Total duration: {stopWatch.Elapsed.TotalMilliseconds} ms");
                 }
@@ -497,7 +497,7 @@ namespace TellaVik
             Stopwatch stopWatch = new Stopwatch();
 
             int lastBufferNumber = telemetryAccess.CurrentBufferNumber;
-            if (Session.SimMode != "full")
+            if (Session.SimMode != IRSdkDefines.SimModeFull)
             {
                 return;
             }
@@ -673,7 +673,7 @@ namespace TellaVik
                 // The lap start is put 16 ms before the interpolated crossing, which is about one
                 // poll step at 60 Hz. CurrentLapTime and the first sector offset are measured from
                 // this value.
-                builder.StartLap(ApproximateTimeAtCrossing(currentFrame, lastFrame, 0) - TimeSpan.FromMilliseconds(16));
+                builder.StartLap(ApproximateTimeAtCrossing(currentFrame, lastFrame, 0) - _pollingInterval);
                 builder.SetSectors(Session.SectorsStartPct);
             }
 
@@ -863,7 +863,7 @@ namespace TellaVik
             {
                 if (MemoryMappedFile == null)
                 {
-                    MemoryMappedFile = MemoryMappedFile.OpenExisting(@"Local\IRSDKMemMapFileName");
+                    MemoryMappedFile = MemoryMappedFile.OpenExisting(IRSdkDefines.MemMapFilename);
                     DravevioLogger.Debug($"Found and opened iRacing shared memory file");
                     ConnectionStatus = ConnectionStatusEnum.Disconnected;
                 }
