@@ -8,7 +8,6 @@ using System.Numerics;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Timers;
-using TellaVik.Packets.AssettoCorsaCompetizione;
 using TellaVik.Handler;
 using TellaVik.Packets;
 using TellaVik.Packets.AssettoCorsaCompetizione;
@@ -337,7 +336,7 @@ namespace TellaVik
                 };
                 UpdateTimer.Enabled = true;
             }
-            catch (FileNotFoundException ex)
+            catch (FileNotFoundException)
             {
                 // The game's shared memory may not exist yet, so opening is retried every 5
                 // seconds until all three files open and the timer starts.
@@ -373,8 +372,7 @@ namespace TellaVik
             using var graphicsViewStream = GraphicsFile.CreateViewStream();
             using var graphicsReader = new BinaryReader(graphicsViewStream);
             var sizeGraphics = Marshal.SizeOf(typeof(SPageFileGraphic));
-            var gfxBytes = graphicsReader.ReadBytes(sizeGraphics);
-            var gfxData = gfxBytes.ByteArrayToStructure<SPageFileGraphic>();
+            var gfxData = graphicsReader.ReadBytes(sizeGraphics).ByteArrayToStructure<SPageFileGraphic>();
 
             var frame = new AssettoCorsaCompetizioneTelemetryFrame()
             {
@@ -436,11 +434,9 @@ namespace TellaVik
             if (gfxData.isInPit == 0 && gfxData.status == AC_STATUS.AC_LIVE) {
                 LapCompletionPercentage = (float)Math.Round(gfxData.normalizedCarPosition * 100, 1);
 
-                if (gfxData.status == AC_STATUS.AC_LIVE) {
-                    // TryAdd keeps the first frame for a PacketId; a later tick that reads the
-                    // same packet is dropped.
-                    LapData.TryAdd(frame.PacketId, frame);
-                }
+                // TryAdd keeps the first frame for a PacketId; a later tick that reads the
+                // same packet is dropped.
+                LapData.TryAdd(frame.PacketId, frame);
             }
 
             CurrentStatus = gfxData.status;

@@ -325,8 +325,6 @@ namespace TellaVik
                 {
                     SharedMemAccess = OpenSharedMemAccess(MemoryMappedFile);
                 }
-                IRSdkHeader header = SharedMemAccess.Header;
-
                 SharedMemAccess.UpdateData();
 
                 if (FrameMapper == null)
@@ -369,7 +367,7 @@ namespace TellaVik
 
         private IRSdkSharedMemoryAccess OpenSharedMemAccess(MemoryMappedFile memoryMappedFile)
         {
-            var result = new IRSdkSharedMemoryAccess(MemoryMappedFile);
+            var result = new IRSdkSharedMemoryAccess(memoryMappedFile);
             result.SessionDataUpdated += TelemetryAccess_SessionDataUpdated;
             return result;
         }
@@ -421,12 +419,12 @@ namespace TellaVik
                 // Temperatures arrive as text such as "25.3 C". If parsing fails the value becomes
                 // -1. AllowDecimalPoint alone rejects a leading minus, so below-zero values also
                 // come out as -1.
-                AirTempC = Session.AirTempC = (float.TryParse(((string)weekendInfo["TrackAirTemp"]).Replace(" C", ""), System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float fAirTempC)) ? fAirTempC : -1;
-                TrackTempC = Session.TrackTempC = (float.TryParse(((string)weekendInfo["TrackSurfaceTemp"]).Replace(" C", ""), System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float fTrackTempC)) ? fTrackTempC : -1;
+                AirTempC = Session.AirTempC = (float.TryParse(((string)weekendInfo["TrackAirTemp"]).Replace(" C", ""), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float fAirTempC)) ? fAirTempC : -1;
+                TrackTempC = Session.TrackTempC = (float.TryParse(((string)weekendInfo["TrackSurfaceTemp"]).Replace(" C", ""), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float fTrackTempC)) ? fTrackTempC : -1;
                 // Wind direction in radians is sorted into four 90° compass sectors centred on N,
                 // E, S and W. Example: 1.0 rad lies in [π/4, 3π/4) and gives "E". Values of 2π or
                 // more, and any unparsed value, fall into N, because a failed parse leaves 0.
-                float.TryParse(((string)weekendInfo["TrackWindDir"]).Replace(" rad", ""), System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float trackWindDir);
+                float.TryParse(((string)weekendInfo["TrackWindDir"]).Replace(" rad", ""), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float trackWindDir);
                 Session.WindDirection = WindDirection = trackWindDir >= 7 * Math.PI / 4 || trackWindDir < Math.PI / 4 ? "N" :
                                                         trackWindDir >= Math.PI / 4 && trackWindDir < 3 * Math.PI / 4 ? "E" :
                                                         trackWindDir >= 3 * Math.PI / 4 && trackWindDir < 5 * Math.PI / 4 ? "S" :
@@ -439,7 +437,7 @@ namespace TellaVik
                 }
 
                 Session.TrackId = trackId;
-                Session.TrackLength = (float.TryParse(((string)weekendInfo["TrackLength"]).Replace(" km", ""), System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float trackLength)) ? trackLength : 0;
+                Session.TrackLength = (float.TryParse(((string)weekendInfo["TrackLength"]).Replace(" km", ""), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float trackLength)) ? trackLength : 0;
                 Session.RoadCategory = (string)weekendInfo["Category"];
                 Session.SeriesId = (string)weekendInfo["SeriesID"];
                 Session.SeasonId = (string)weekendInfo["SeasonID"];
@@ -452,13 +450,13 @@ namespace TellaVik
                 Session.TimeOfDay = DateTime.TryParse((string)weekendOptions["TimeOfDay"], CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out DateTime timeOfDay) ? timeOfDay.TimeOfDay : TimeSpan.Zero;
                 Session.IsFixedSetup = (string)weekendOptions["IsFixedSetup"] == "1";
                 // Humidity "55 %" is stored as a fraction, 0.55.
-                Session.Humidity = (float.TryParse(((string)weekendOptions["RelativeHumidity"]).Replace(" %", ""), System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float humidity)) ? humidity / 100 : 0;
+                Session.Humidity = (float.TryParse(((string)weekendOptions["RelativeHumidity"]).Replace(" %", ""), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float humidity)) ? humidity / 100 : 0;
 
                 IList<IDictionary<string, object>> sectors = (IList<IDictionary<string, object>>)((IDictionary<string, object>)sessionInfo["SplitTimeInfo"])["Sectors"];
                 Session.SectorsStartPct = sectors.Select(x =>
                 {
                     // A sector start that cannot be parsed becomes 1, the end of the lap.
-                    return float.TryParse((string)x["SectorStartPct"], System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float sectorStart) ? sectorStart : 1;
+                    return float.TryParse((string)x["SectorStartPct"], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out float sectorStart) ? sectorStart : 1;
                 }).ToArray();
                 Session.NSectors = Session.SectorsStartPct.Count();
 
@@ -470,7 +468,7 @@ namespace TellaVik
                         Laps = int.TryParse((string)x["SessionLaps"], out int laps) ? laps : -1,
                         Name = (string)x["SessionName"],
                         Number = int.TryParse((string)x["SessionNum"], out int number) ? number : -1,
-                        Time = TimeSpan.FromSeconds((Double.TryParse(((string)x["SessionTime"]).Replace(" sec", ""), System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out double time)) ? time : 0),
+                        Time = TimeSpan.FromSeconds((Double.TryParse(((string)x["SessionTime"]).Replace(" sec", ""), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out double time)) ? time : 0),
                         Type = (string)x["SessionType"],
                     };
                 }).ToArray();
@@ -733,7 +731,7 @@ namespace TellaVik
             // world.
             if (lastFrame?.PositionXY == null || startNewLap)
             {
-                currentFrame.PositionXY = new[] { (double)0, 0 };
+                currentFrame.PositionXY = new double[] { 0, 0 };
             }
             else
             {
@@ -825,7 +823,7 @@ namespace TellaVik
                 currentFrame.VelocityXYZ[0] * sinCurrentRotation + currentFrame.VelocityXYZ[1] * cosCurrentRotation,
             };
 
-            double[] averageRotatedVelocity = lastRotatedVelocity.Zip(currentRotatedVelocity, (last, current) => (last + current) / (double)2).ToArray();
+            double[] averageRotatedVelocity = lastRotatedVelocity.Zip(currentRotatedVelocity, (last, current) => (last + current) / 2).ToArray();
 
             double xPosition = lastFrame.PositionXY[0] + averageRotatedVelocity[0] * timeStep;
             double yPosition = lastFrame.PositionXY[1] + averageRotatedVelocity[1] * timeStep;

@@ -113,7 +113,7 @@ namespace dravevio.Windows {
             }
 
             // get services we require via dependency injection
-            UpdateCheckerService = new dravevio.Windows.Models.UpdateCheckerModel(
+            UpdateCheckerService = new UpdateCheckerModel(
                 App.Current.Services.GetRequiredService<IUpdateClient>()
                 );
 

@@ -83,7 +83,7 @@ namespace TellaVik.ApiClient
 
             // The lambda captures apiEndpoint, so each handler submits only to its own endpoint.
             handler.OnLapCompleted += (sender, e) => {
-                Handler_OnLapCompleted(sender, e, apiEndpoint); ;
+                Handler_OnLapCompleted(sender, e, apiEndpoint);
             };
 
             DravevioLogger.Debug("Handler " + handler.GetType().Name + " registered");

@@ -148,7 +148,7 @@ namespace TellaVik.Utils
                     // Dashes are stripped from keys so the first key of a list item matches the
                     // others.
                     var key = parseResult.Key.Replace("-", "").Trim();
-                    var value = parseResult.Value as object;
+                    object value = parseResult.Value;
                     if (value == null)
                     {
                         // No implicit value, value will be on deeper levels

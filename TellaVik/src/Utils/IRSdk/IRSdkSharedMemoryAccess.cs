@@ -12,8 +12,6 @@ namespace TellaVik.Utils.IRSdk
 	{
 		private bool disposedValue;
 
-		private bool _first = true;
-
 		private MemoryMappedFile MappedFile { get; }
 
 		private int CurrentHeaderVersion { get; set; }
@@ -77,7 +75,7 @@ namespace TellaVik.Utils.IRSdk
 
 		protected override System.IO.Stream CreateViewStream(int offset, int size)
 		{
-			return MappedFile.CreateViewStream((long)offset, (long)size);
+			return MappedFile.CreateViewStream(offset, size);
 		}
 
 		public override void UpdateData()

@@ -176,12 +176,12 @@ namespace TellaVik.Utils.IRSdk
             {
                 object data = ((IRSdkVarTypes)variableHeader.type) switch
                 {
-                    IRSdkVarTypes.Char => (object)(char)CurrentDataBuffer[variableHeader.offset],
-                    IRSdkVarTypes.Bool => (object)((CurrentDataBuffer[variableHeader.offset] == 1) ? true : false),
-                    IRSdkVarTypes.Int => (object)BitConverter.ToInt32(CurrentDataBuffer, variableHeader.offset),
-                    IRSdkVarTypes.BitField => (object)BitConverter.ToInt32(CurrentDataBuffer, variableHeader.offset),
-                    IRSdkVarTypes.Float => (object)BitConverter.ToSingle(CurrentDataBuffer, variableHeader.offset),
-                    IRSdkVarTypes.Double => (object)BitConverter.ToDouble(CurrentDataBuffer, variableHeader.offset),
+                    IRSdkVarTypes.Char => (char)CurrentDataBuffer[variableHeader.offset],
+                    IRSdkVarTypes.Bool => CurrentDataBuffer[variableHeader.offset] == 1,
+                    IRSdkVarTypes.Int => BitConverter.ToInt32(CurrentDataBuffer, variableHeader.offset),
+                    IRSdkVarTypes.BitField => BitConverter.ToInt32(CurrentDataBuffer, variableHeader.offset),
+                    IRSdkVarTypes.Float => BitConverter.ToSingle(CurrentDataBuffer, variableHeader.offset),
+                    IRSdkVarTypes.Double => BitConverter.ToDouble(CurrentDataBuffer, variableHeader.offset),
                     _ => throw new InvalidOperationException($"Could not read data from IRSdk variable named {variableHeader.name} - Unknown data type {(IRSdkVarTypes)variableHeader.type}"),
                 };
                 var underlyingTargetType = Nullable.GetUnderlyingType(targetType);
