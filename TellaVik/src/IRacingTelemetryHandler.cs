@@ -652,7 +652,7 @@ namespace TellaVik
                 {
                     if (builder.CurrentSector != null)
                     {
-                        builder.CurrentSector.Time = (ApproximateTimeAtCrossing(currentFrame, lastFrame, 1) - builder.CurrentSector.SectorStartOffset);    // estimate time at cressing of crossing with lap time - estimates should be accurate within 16ms / polling rate
+                        builder.CurrentSector.Time = (ApproximateTimeAtCrossing(currentFrame, lastFrame, 1) - builder.CurrentSector.SectorStartOffset);    // estimate time at the crossing with lap time - estimates should be accurate within 16ms / polling rate
                     }
                     IRacingLapPackage package = builder.GetPackage();
                     // If the previous lap has not been reported within its 4 s window, it is
@@ -684,7 +684,7 @@ namespace TellaVik
                 {
                     try
                     {
-                        builder.CurrentSector.Time = (ApproximateTimeAtCrossing(currentFrame, lastFrame, builder.NextSector?.StartPct ?? 1) - builder.CurrentSector.SectorStartOffset);    // estimate time at cressing of crossing with lap time - estimates should be accurate within 16ms / polling rate
+                        builder.CurrentSector.Time = (ApproximateTimeAtCrossing(currentFrame, lastFrame, builder.NextSector?.StartPct ?? 1) - builder.CurrentSector.SectorStartOffset);    // estimate time at the crossing with lap time - estimates should be accurate within 16ms / polling rate
                     }
                     catch (Exception e) when (e is ArgumentException or InvalidOperationException)
                     {

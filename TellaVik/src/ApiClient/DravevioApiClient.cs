@@ -372,7 +372,7 @@ namespace TellaVik.ApiClient
         /// Handles the StatusCode response mapping
         /// </summary>
         /// <param name="response">The HTTP response message</param>
-        /// <typeparam name="T">The deserialized object of DravevioApiResponse, hoelapsInfo, etc</typeparam>
+        /// <typeparam name="T">The deserialized object of DravevioApiResponse, DravevioHelloApiResponse, etc</typeparam>
         /// <returns>The deserialized object T</returns>
         /// <exception cref="ArgumentNullException">Thrown if response param is null</exception>
         public static async Task<T> ParseJsonResponse<T>(HttpResponseMessage response)

@@ -14,7 +14,7 @@ namespace TellaVik.Utils
         /// that does not contain a delimiter.
         /// 
         /// <para>This should be set to false (default) when parsing the iRacing SDK YAML struct, but to true when
-        /// parsing regular YAML formatted donfiguration files.</para>
+        /// parsing regular YAML formatted configuration files.</para>
         /// </summary>
         public bool ThrowOnMissingDelimiter { get; set; }
 

@@ -4,7 +4,7 @@ namespace TellaVik.Packets.iRacing
 {
     /// <summary>
     /// Various methods for timing calculations to build <see cref="IRacingTelemetryFrame"/>
-    /// using generic data from IRacingTelemetryDataProvider
+    /// using generic data from IRSdkTelemetryAccess
     /// </summary>
     public static class TimingHelper
     {
